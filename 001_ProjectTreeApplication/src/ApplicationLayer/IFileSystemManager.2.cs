@@ -1,0 +1,9 @@
+namespace ProjectTree.Application.ApplicationLayer;
+
+/// <summary>
+/// Lets services check for files without touching the file system directly.
+/// </summary>
+public interface IFileSystemManager
+{
+    bool ExistFile(string fileName);
+}

@@ -1,0 +1,27 @@
+namespace ProjectTree.Application.Domain.Events
+{
+    using AgentModel;
+    using ProjectTree.Application.Domain.Project;
+    using System;
+
+    /// <summary>
+    /// Event recorded when a Modbus slave device is added, with its name, unique id and editor
+    /// content.
+    /// </summary>
+    internal sealed class ModbusSlaveDeviceAdded : DomainEvent
+    {
+        public ModbusSlaveDeviceAdded(
+            string name,
+            Guid uniqueId,
+            ComponentEditorInfo content)
+        {
+            Name = name;
+            UniqueId = uniqueId;
+            Content = content;
+        }
+
+        internal string Name { get; }
+        internal Guid UniqueId { get; }
+        internal ComponentEditorInfo Content { get; }
+    }
+}

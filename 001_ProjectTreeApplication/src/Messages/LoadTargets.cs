@@ -1,0 +1,11 @@
+/*
+ * Requests loading of device targets and carries only the completion header.
+ */
+using AgentModel.Messages;
+
+namespace ProjectTree.Application.Messages;
+
+public class LoadTargets : Message<CompletionHeader>
+{
+    public LoadTargets(CompletionHeader header) : base(header){}
+}

@@ -1,0 +1,13 @@
+/*
+ * A command that holds a ProjectSnapshot, in its Project property, for serialization.
+ */
+using AgentModel;
+using FunctionalProgramming;
+using ProjectTree.Application.Domain;
+
+namespace ProjectTree.Application.Messages.ProjectSerializer;
+
+internal sealed class Serialize : Command<Unit>
+{
+    internal ProjectSnapshot Project { get; }
+}
