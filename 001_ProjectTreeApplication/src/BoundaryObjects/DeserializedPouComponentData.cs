@@ -1,5 +1,4 @@
 using FunctionalProgramming;
-using ProjectTree.Application.Projection.Component.Common;
 
 namespace ProjectTree.Application.BoundaryObjects
 {

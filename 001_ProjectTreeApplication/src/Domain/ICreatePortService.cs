@@ -5,7 +5,6 @@
 using FunctionalProgramming;
 using ProjectTree.Application.Domain.DeviceTarget;
 using ProjectTree.Application.Domain.Project;
-using static ProjectTree.Application.Domain.DeviceTarget.ModificationSeekService;
 
 namespace ProjectTree.Application.Domain;
 

@@ -50,7 +50,7 @@ namespace ProjectTree.Application.Domain
         {
             return new TaskManagerComponent(
                 uniqueId: UniqueId,
-                taskPort: TaskPort.CreatePort(),
+                tasksPort: TaskPort.CreatePort(),
                 instanceName: InstanceName,
                 connectableComponentsVisualConnectorId: ConnectableComponentsVisualConnectorId,
                 connectableComponents: ConnectableComponents);

@@ -56,7 +56,7 @@ internal sealed class ProgramLinkPort : Port<ProgramLink, ProgramLink>
             _ => (Result<Unit>)Unit.Default,
             exception => exception switch
             {
-                CanNotAddComponentException _ => (Result<Unit>)new CanNotAddComponentException(string.Format(Resources.CannotAddProgramLinkDueLimit, GetMaxCount().Count.Unwrap())),
+                CanNotAddComponentException _ => (Result<Unit>)new CanNotAddComponentException(string.Format(Resources.CannotAddProgramLinkDueLimit, GetMaxCount().Count.Unwrap(), GetConnectedComponents().Count())),
                 null => throw new NotSupportedException(),
                 _ => (Result<Unit>)exception
             }

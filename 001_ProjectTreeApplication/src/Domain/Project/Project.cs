@@ -19,15 +19,10 @@ using ProjectTree.Application.Domain.Exceptions;
 using ProjectTree.Application.Domain.Project.Commands;
 using ProjectTree.Application.Domain.Project.Commands.ModbusMaster.Serial;
 using ProjectTree.Application.Domain.Project.Commands.ModbusMaster.Tcp;
-using PluginsBridge.Common;
 using System.Collections.Immutable;
 using ProjectTree.Application.Properties;
-using Messages.MessageBus;
-using ProjectTree.Messages;
 using System.Runtime.CompilerServices;
-using ProjectBuilding.Messages;
 using static FunctionalProgramming.Prelude;
-using ModbusSlave = ProjectTree.Application.Domain.Project.Commands.ModbusSlave;
 using Tcp = ProjectTree.Application.Domain.Project.Commands.ModbusMaster.Tcp;
 using Serial = ProjectTree.Application.Domain.Project.Commands.ModbusMaster.Serial;
 
@@ -284,7 +279,7 @@ namespace ProjectTree.Application.Domain.Project
             RegisterHandler<UnlinkProgramFromTask>(Handle);
             RegisterHandler<AddCommunication>(Handle);
             RegisterHandler<UpdateProgramLinkOrder>(Handle);
-            RegisterHandler<ModbusSlave.AddSlave>(Handle);
+            RegisterHandler<Commands.ModbusSlave.AddSlave>(Handle);
 
             RegisterHandler<AddUartInterface>(Handle);
             RegisterHandler<AddTcpServer>(Handle);
@@ -536,7 +531,7 @@ namespace ProjectTree.Application.Domain.Project
         /// storage-paths event follows it only when no communication components were connected
         /// before the add.
         /// </summary>
-        private void Handle(ModbusSlave.AddSlave command)
+        private void Handle(Commands.ModbusSlave.AddSlave command)
         {
             _deviceComponent
                 .OrElse(() => throw new InvalidOperationException())

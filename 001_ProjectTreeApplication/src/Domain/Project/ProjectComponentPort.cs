@@ -5,7 +5,6 @@
  * on the concrete VarPort and SlotPort types. Those two members therefore test the wrapped port's
  * runtime type and throw NotSupportedException for any other kind.
  */
-using ProjectTree.Messages.Project;
 using FunctionalProgramming;
 using System.Collections.Generic;
 using ProjectTree.Application.Domain.Exceptions;

@@ -4,7 +4,6 @@
  * CanAddComponent before ConnectComponent, because connecting into an occupied slot throws
  * InvalidOperationException.
  */
-using ProjectTree.Messages.Project;
 using FunctionalProgramming;
 using ProjectTree.Application.Domain.Exceptions;
 using ProjectTree.Application.Properties;
@@ -60,7 +59,7 @@ internal sealed class SlotPort<TComponent, TComponentSnapshot> : Port<TComponent
     {
         if (_connectedComponent is not null)
         {
-            return new CanNotAddComponentException($"{string.Format(Resources.CannotAddComponentDueLimit, displayName, _maxCount.Count.Unwrap())}");
+            return new CanNotAddComponentException($"{string.Format(Resources.CannotAddComponentDueLimit, displayName, _maxCount.Count.Unwrap(), 1)}");
         }
 
         return Unit.Default;

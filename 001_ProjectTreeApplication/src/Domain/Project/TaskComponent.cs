@@ -8,7 +8,6 @@
 using AgentModel;
 using FunctionalProgramming;
 using ProjectTree.Application.Domain.Events;
-using ProjectTree.Messages.Project;
 using System;
 using System.Collections.Generic;
 using System.Linq;

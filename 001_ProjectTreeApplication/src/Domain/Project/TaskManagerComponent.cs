@@ -13,7 +13,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UniformResourceName;
 using AgentModel;
-using ProjectTree.Messages.Project;
 using ProjectTree.Application.Domain.Exceptions;
 
 namespace ProjectTree.Application.Domain.Project;

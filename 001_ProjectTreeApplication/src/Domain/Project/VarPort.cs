@@ -5,7 +5,6 @@
  * operation. ConnectComponent appends at the end, so connection order is kept. CanAddComponent
  * returns a Result that callers test before ConnectComponent, which throws when the port is full.
  */
-using ProjectTree.Messages.Project;
 using FunctionalProgramming;
 using ProjectTree.Application.Domain.Exceptions;
 using ProjectTree.Application.Properties;
@@ -100,8 +99,8 @@ internal sealed class VarPort<TComponent, TComponentSnapshot> : Port<TComponent,
     /// </summary>
     internal override Result<Unit> CanAddComponent(int count, string displayName)
     {
-        return _maxCount.Count.Match(
-            maxCount => _connectedComponents.Count() + count <= maxCount ? Unit.Default : new CanNotAddComponentException($"{string.Format(Resources.CannotAddComponentDueLimit, displayName, maxCount)}"),
+        return _maxCount.Count.Match<Result<Unit>>(
+            maxCount => _connectedComponents.Count() + count <= maxCount ? Unit.Default : new CanNotAddComponentException($"{string.Format(Resources.CannotAddComponentDueLimit, displayName, maxCount, _connectedComponents.Count())}"),
             () => Unit.Default
         );
     }

@@ -3,7 +3,6 @@
  * DeviceComponentUId. The constructor stores both values without checks.
  */
 using AgentModel;
-using ProjectTree.Application.Domain.Communications;
 
 namespace ProjectTree.Application.Domain.Project.Commands;
 

@@ -59,13 +59,13 @@ internal sealed class SlaveComponent : NewProjectComponent,
     public void AddTcpServer(TcpServerInterface tcp) => _port.ConnectComponent(tcp);
 
     public override ModbusSlaveComponentSnapshot CreateSnapshot() => new(
-        UniqueId: UniqueId,
-        InstanceName: InstanceName,
-        PluginContent: Content,
-        FileNames: FileNames,
-        TargetComponentId: TargetComponentId,
-        ConnectedComponentSnapshots: _port.CreateSnapshot(),
-        ConnectableComponents: _connectableComponents);
+        uniqueId: UniqueId,
+        instanceName: InstanceName,
+        editorInfo: Content,
+        fileNames: FileNames,
+        targetComponentId: TargetComponentId,
+        port: _port.CreateSnapshot(),
+        connectableComponents: _connectableComponents);
 
     public FList<DomainEvent> ChangeInstanceName(string name)
     {
@@ -112,13 +112,13 @@ internal sealed class SlaveComponent : NewProjectComponent,
     /// <summary>
     /// Exactly one catalog entry must match both the target id and the port's group: two matches
     /// make SingleOrDefault throw, and none gives null to AsOption and ThrowIfNone. The match's
-    /// DisplayName then goes to the port check with MaxAmoundOfChilds 1.
+    /// DisplayName then goes to the port check with a count of 1.
     /// </summary>
     public Result<Unit> CanAddComponent(string targetComponentId) => _connectableComponents
             .SingleOrDefault(component => string.Equals(component.TargetComponentId, targetComponentId, StringComparison.Ordinal) &&
                 string.Equals(component.TargetConnectionGroup, _port.GetConnectionsGroup(), StringComparison.Ordinal))
             .AsOption().ThrowIfNone()
-            .Map(connectableComponent => _port.CanAddComponent(MaxAmoundOfChilds: 1, connectableComponent.DisplayName))
+            .Map(connectableComponent => _port.CanAddComponent(count: 1, connectableComponent.DisplayName))
             .Unwrap();
 
     /// <summary>

@@ -31,11 +31,11 @@ internal sealed class TcpServerInterface : NewProjectComponent,
     }
 
     public override TcpServerInterfaceSnapshot CreateSnapshot() => new(
-        UniqueId: UniqueId,
-        InstanceName: InstanceName,
-        PluginContent: Content,
-        FileNames: FileNames,
-        TargetComponentId: TargetComponentId);
+        uniqueId: UniqueId,
+        instanceName: InstanceName,
+        editorInfo: Content,
+        fileNames: FileNames,
+        targetComponentId: TargetComponentId);
 
     public FList<DomainEvent> ChangeInstanceName(string name)
     {

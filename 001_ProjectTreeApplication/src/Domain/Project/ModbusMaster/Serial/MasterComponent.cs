@@ -9,7 +9,6 @@
  */
 using AgentModel;
 using FunctionalProgramming;
-using ProjectTree.Application.Domain.Communications;
 using ProjectTree.Application.Domain.Events;
 
 namespace ProjectTree.Application.Domain.Project.ModbusMaster.Serial;

@@ -57,13 +57,13 @@ internal sealed class MasterComponent : NewProjectComponent,
     public void AddSlave(SlaveComponent component) => _port.ConnectComponent(component);
 
     public override TcpMasterComponentSnapshot CreateSnapshot() => new(
-        UniqueId: UniqueId,
-        InstanceName: InstanceName,
-        PluginContent: Content,
-        FileNames: FileNames,
-        TargetComponentId: TargetComponentId,
-        ConnectedComponentSnapshots: _port.CreateSnapshot(),
-        ConnectableComponents: _connectableComponents);
+        uniqueId: UniqueId,
+        instanceName: InstanceName,
+        content: Content,
+        fileNames: FileNames,
+        targetComponentId: TargetComponentId,
+        port: _port.CreateSnapshot(),
+        connectableComponents: _connectableComponents);
 
     public FList<DomainEvent> ChangeInstanceName(string name)
     {
@@ -109,14 +109,14 @@ internal sealed class MasterComponent : NewProjectComponent,
     /// Lookup is by target id alone first, so two catalog entries sharing an id make
     /// SingleOrDefault throw even across groups, and none goes to the first ThrowIfNone. The group
     /// is then checked with its own ThrowIfNone, and DisplayName goes to the port check with
-    /// MaxAmoundOfChilds 1.
+    /// a count of 1.
     /// </summary>
     public Result<Unit> CanAddComponent(string targetComponentId) => _connectableComponents
             .SingleOrDefault(component => string.Equals(component.TargetComponentId, targetComponentId, StringComparison.Ordinal))
             .AsOption().ThrowIfNone()
             .Where(connectedComponent => string.Equals(_port.GetConnectionsGroup(), connectedComponent.TargetConnectionGroup, StringComparison.Ordinal))
             .ThrowIfNone()
-            .Map(connectedComponent => _port.CanAddComponent(MaxAmoundOfChilds: 1, connectedComponent.DisplayName))
+            .Map(connectedComponent => _port.CanAddComponent(count: 1, connectedComponent.DisplayName))
             .Unwrap();
 
     /// <summary>

@@ -31,11 +31,11 @@ internal sealed class SlaveComponent : NewProjectComponent,
     }
 
     public override TcpSlaveComponentSnapshot CreateSnapshot() => new(
-        UniqueId: UniqueId,
-        InstanceName: InstanceName,
-        PluginContent: Content,
-        FileNames: FileNames,
-        TargetComponentId: TargetComponentId);
+        uniqueId: UniqueId,
+        instanceName: InstanceName,
+        content: Content,
+        fileNames: FileNames,
+        targetComponentId: TargetComponentId);
 
     public FList<DomainEvent> ChangeInstanceName(string name)
     {

@@ -1,0 +1,29 @@
+// ProjectTree message contract: a Modbus slave component with the interfaces that may be attached to it.
+using System.Collections.Immutable;
+using UniformResourceName;
+
+namespace ProjectTree.Messages;
+
+public sealed class ModbusSlaveComponent : ProjectComponent
+{
+    public ModbusSlaveComponent(Guid uniqueId, string name, string displayName, Urn pluginUrn,
+        ImmutableArray<ConnectableComponent> connectableComponents) : this(uniqueId, name, displayName, pluginUrn, connectableComponents, null)
+    {
+    }
+
+    public ModbusSlaveComponent(Guid uniqueId, string name, string displayName, Urn pluginUrn,
+        ImmutableArray<ConnectableComponent> connectableComponents, int? maxCount) : base(uniqueId)
+    {
+        Name = name;
+        DisplayName = displayName;
+        PluginUrn = pluginUrn;
+        ConnectableComponents = connectableComponents;
+        MaxCount = maxCount;
+    }
+
+    public string Name { get; }
+    public string DisplayName { get; }
+    public Urn PluginUrn { get; }
+    public ImmutableArray<ConnectableComponent> ConnectableComponents { get; }
+    public int? MaxCount { get; }
+}
