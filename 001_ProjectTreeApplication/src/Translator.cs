@@ -57,14 +57,14 @@ public static class Translator
     /// without copying it, and nothing else keeps a reference to that array.
     /// </summary>
     internal static ProjectTree.Messages.Events.TargetsLoadedEvent ToTargetsLoadedEvent(IEnumerable<DeviceTargetSnapshot> targets)
-        => new Messages.Events.TargetsLoadedEvent(ImmutableCollectionsMarshal.AsImmutableArray(targets.Select(To).ToArray()));
+        => new ProjectTree.Messages.Events.TargetsLoadedEvent(ImmutableCollectionsMarshal.AsImmutableArray(targets.Select(To).ToArray()));
 
     /// <summary>
     /// An absent MaxCount.Count becomes null in the message, and a present count passes through
     /// unchanged. The other fields are copied as they are.
     /// </summary>
     internal static ProjectTree.Messages.ConnectableComponent To(Domain.Project.ConnectableComponent connectableComponent)
-        => new Messages.ConnectableComponent(connectableComponent.TargetComponentId,
+        => new ProjectTree.Messages.ConnectableComponent(connectableComponent.TargetComponentId,
                                              connectableComponent.Name,
                                              connectableComponent.DisplayName,
                                              connectableComponent.MaxCount.Count.Match(i => i, () => default(int?)),
@@ -76,15 +76,15 @@ public static class Translator
     /// sequence is built lazily with SelectMany, so the device-target lookups run only when the
     /// children are enumerated.
     /// </summary>
-    internal static TargetComponent ToDeviceTargetComponent(Domain.DeviceTarget.Component component, DeviceTarget deviceTarget)
+    internal static TargetComponent ToDeviceTargetComponent(this Domain.DeviceTarget.Component component, DeviceTarget deviceTarget)
         => new TargetComponent(component.ContentSource, component.Connectors.SelectMany(connector => ToDeviceTargetComponents(connector, deviceTarget)));
 
     /// <summary>
     /// The changed component is converted by the matching To overload, and the result is wrapped in
     /// the event.
     /// </summary>
-    internal static Messages.Events.ComponentNameChangedEvent To(ComponentRenamed @event)
-        => new Messages.Events.ComponentNameChangedEvent(To(@event.ChangedComponent));
+    internal static ProjectTree.Messages.Events.ComponentNameChangedEvent To(this ComponentRenamed @event)
+        => new ProjectTree.Messages.Events.ComponentNameChangedEvent(To(@event.ChangedComponent));
 
     /// <summary>
     /// Chooses the expansion by connector kind. A fixed connector yields exactly one component,
@@ -142,13 +142,13 @@ public static class Translator
     /// Copies the target id, display name and file name. A modification without a display name
     /// falls back to its ModificationId, so a modification m1 with no display name is listed as m1.
     /// </summary>
-    private static Messages.DeviceTarget To(DeviceTargetSnapshot snapshot)
+    private static ProjectTree.Messages.DeviceTarget To(DeviceTargetSnapshot snapshot)
         => new(snapshot.Metadata.TargetUniqueId,
                snapshot.Metadata.DisplayName,
                snapshot.FileName,
                ImmutableCollectionsMarshal.AsImmutableArray(
                    snapshot.Modifications
-                       .Select(m => new Messages.Modification(
+                       .Select(m => new ProjectTree.Messages.Modification(
                                m.ModificationId,
                                m.DisplayName.GetOrElse(m.ModificationId)))
                        .ToArray()));
@@ -162,76 +162,76 @@ public static class Translator
     /// lists are copied into immutable arrays. Any snapshot type not listed throws
     /// NotSupportedException.
     /// </summary>
-    internal static ProjectTree.Messages.ProjectComponent To(NewProjectComponentSnapshot snapshot)
+    internal static ProjectTree.Messages.ProjectComponent To(this NewProjectComponentSnapshot snapshot)
         => snapshot switch
         {
             ProgramComponentSnapshot prg
-                => new Messages.ProgramComponent(prg.UniqueId,
+                => new ProjectTree.Messages.ProgramComponent(prg.UniqueId,
                                                  prg.FileNames.ComponentName,
                                                  prg.InstanceName,
                                                  prg.EditorInfo.DisplayName,
                                                  prg.EditorInfo.PluginUrn,
                                                  prg.FileNames.GetFileNames().ToImmutableArray()),
             FunctionBlockComponentSnapshot fb
-                => new Messages.FunctionBlockComponent(fb.UniqueId,
+                => new ProjectTree.Messages.FunctionBlockComponent(fb.UniqueId,
                                                        fb.FileNames.ComponentName,
                                                        fb.InstanceName,
                                                        fb.Content.DisplayName,
                                                        fb.Content.PluginUrn,
                                                        fb.FileNames.GetFileNames().ToImmutableArray()),
             FunctionComponentSnapshot fn
-                => new Messages.FunctionComponent(fn.UniqueId,
+                => new ProjectTree.Messages.FunctionComponent(fn.UniqueId,
                                                   fn.FileNames.ComponentName,
                                                   fn.InstanceName,
                                                   fn.Content.DisplayName,
                                                   fn.Content.PluginUrn,
                                                   fn.FileNames.GetFileNames().ToImmutableArray()),
             TaskComponentSnapshot task
-                => new Messages.TaskComponent(task.UniqueId,
+                => new ProjectTree.Messages.TaskComponent(task.UniqueId,
                                               task.FileNames.ComponentName,
                                               task.Content.DisplayName,
                                               task.Content.PluginUrn,
                                               task.FileNames.GetFileNames().ToImmutableArray()),
             ModbusSlaveComponentSnapshot modbus
-                => new Messages.ModbusSlaveComponent(modbus.UniqueId,
+                => new ProjectTree.Messages.ModbusSlaveComponent(modbus.UniqueId,
                                                      modbus.FileNames.ComponentName,
                                                      modbus.EditorInfo.DisplayName,
                                                      modbus.EditorInfo.PluginUrn,
                                                      modbus.ConnectableComponents.Select(To).ToImmutableArray()),
             TcpMasterComponentSnapshot tcpMaster
-                => new Messages.ModbusMaster.TcpMasterComponent(tcpMaster.UniqueId,
+                => new ProjectTree.Messages.ModbusMaster.TcpMasterComponent(tcpMaster.UniqueId,
                                                                 tcpMaster.FileNames.ComponentName,
                                                                 tcpMaster.Content.DisplayName,
                                                                 tcpMaster.Content.PluginUrn,
                                                                 tcpMaster.ConnectableComponents.Select(To).ToImmutableArray()),
             TcpSlaveComponentSnapshot tcpSlave
-                => new Messages.ModbusMaster.SlaveDeviceComponent(tcpSlave.UniqueId,
+                => new ProjectTree.Messages.ModbusMaster.SlaveDeviceComponent(tcpSlave.UniqueId,
                                                                   tcpSlave.InstanceName,
                                                                   tcpSlave.Content.DisplayName,
                                                                   tcpSlave.Content.PluginUrn),
             SerialMasterComponentSnapshot serialMaster
-                => new Messages.ModbusMaster.SerialMasterComponent(serialMaster.UniqueId,
+                => new ProjectTree.Messages.ModbusMaster.SerialMasterComponent(serialMaster.UniqueId,
                                                                    serialMaster.FileNames.ComponentName,
                                                                    serialMaster.Content.DisplayName,
                                                                    serialMaster.Content.PluginUrn,
                                                                    serialMaster.ConnectableComponents.Select(To).ToImmutableArray()),
             SerialSlaveComponentSnapshot serialSlave
-                => new Messages.ModbusMaster.SerialSlaveComponent(serialSlave.UniqueId,
+                => new ProjectTree.Messages.ModbusMaster.SerialSlaveComponent(serialSlave.UniqueId,
                                                                   serialSlave.FileNames.ComponentName,
                                                                   serialSlave.EditorInfo.DisplayName,
                                                                   serialSlave.EditorInfo.PluginUrn),
             SerialUartInterfaceSnapshot serialUart
-                => new Messages.ModbusMaster.SerialUartComponent(serialUart.UniqueId,
+                => new ProjectTree.Messages.ModbusMaster.SerialUartComponent(serialUart.UniqueId,
                                                                  serialUart.FileNames.ComponentName,
                                                                  serialUart.EditorInfo.DisplayName,
                                                                  serialUart.EditorInfo.PluginUrn),
             TcpServerInterfaceSnapshot tcpServer
-                => new Messages.TcpServerComponent(tcpServer.UniqueId,
+                => new ProjectTree.Messages.TcpServerComponent(tcpServer.UniqueId,
                                                    tcpServer.FileNames.ComponentName,
                                                    tcpServer.EditorInfo.DisplayName,
                                                    tcpServer.EditorInfo.PluginUrn),
             UartInterfaceSnapshot uart
-                => new Messages.UartComponent(uart.UniqueId,
+                => new ProjectTree.Messages.UartComponent(uart.UniqueId,
                                               uart.FileNames.ComponentName,
                                               uart.EditorInfo.DisplayName,
                                               uart.EditorInfo.PluginUrn),

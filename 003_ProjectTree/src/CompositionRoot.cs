@@ -17,7 +17,6 @@ using ProjectTree.Application.ApplicationLayer.OnlineMode;
 using ProjectTree.Application.ApplicationLayer.OpenProjectSaga;
 using ProjectTree.Application.ApplicationLayer.RemoveCommunicationComponentSaga;
 using ProjectTree.Application.ApplicationLayer.SyncComponentNameSaga;
-using ProjectTree.Application.ApplicationLayer.WriteProjectToDeviceSaga;
 using ProjectTree.Application.Domain;
 using ProjectTree.Application.Domain.DeviceTarget;
 using ProjectTree.Application.Domain.Events;
@@ -123,7 +122,7 @@ namespace ProjectTree
             // InjectAgentAttribute full name is what tells them apart. Each InjectingAgentType
             // value must stay unique across these bindings, or a lookup by that key matches more
             // than one binding.
-            Bind<IAgent>().To<ProjectSerializer>().InSingletonScope().WithMetadata(injectAgentAttributeFullName, InjectingAgentType.ProjectSerializer);
+            Bind<IAgent>().To<ProjectSerializer>().InSingletonScope().WithMetadata(injectAgentAttributeFullName, InjectingAgentType.Serializer);
             Bind<IAgent>().To<LoadTargetsService>().InSingletonScope().WithMetadata(injectAgentAttributeFullName, InjectingAgentType.LoadTargetsService);
             Bind<IFindTargetsFilenamesService>().To<FindTargetFilenamesService>().InSingletonScope();
             Bind<IAgent>().To<TargetSerializer>().InSingletonScope().WithMetadata(injectAgentAttributeFullName, InjectingAgentType.TargetSerializer);
@@ -137,17 +136,17 @@ namespace ProjectTree
             Bind<ICreatePortService>().To<CreatePortService>().InSingletonScope();
             Bind<CreateTaskManagerComponentService>().ToSelf().InSingletonScope();
             Bind<IDomainEventHandler<PouAdded>>().To<PouAddedEventHandler>().InSingletonScope();
-            Bind<ITaskManagerAddedEventHandler>().To<TaskManagerAddedEventHandler>().InSingletonScope();
+            Bind<ProjectTree.Application.ApplicationLayer.CreateNewProjectSaga.ITaskManagerAddedEventHandler>().To<TaskManagerAddedEventHandler>().InSingletonScope();
             Bind<ITargetParser>().To<Parser>().InSingletonScope();
             Bind<IAgent<ProgramsLinkedToTask>>().To<ProgramsLinkedToTaskEventHandler>().InSingletonScope();
             Bind<IAgent<ProgramUnlinkedFromTask>>().To<ProgramUnlinkedFromTaskEventHandler>().InSingletonScope();
             Bind<IAgent<ProgramLinkOrderChanged>>().To<ProgramLinkOrderChangedEventHandler>().InSingletonScope();
-            Bind<IAgent>().To<GenerateProjectRevisionService>().InSingletonScope().WithMetadata(injectAgentAttributeFullName, InjectingAgentType.GenerateProjectRevisionService);
+            Bind<IAgent>().To<BuildProjectService>().InSingletonScope().WithMetadata(injectAgentAttributeFullName, InjectingAgentType.BuildProjectService);
             Bind<IAddNewProjectComponentOrchestratorFactory>().To<AddNewProjectComponentOrchestratorFactory>().InSingletonScope();
             Bind<ICreateComponentResultAdapter>().To<CreateNewComponentResultAdapter>().InSingletonScope();
             Bind<IAgent>().To<StartDevicePollingService>().InSingletonScope().WithMetadata(injectAgentAttributeFullName, InjectingAgentType.StartDevicePollingService);
             Bind<IAgent<ComponentNameChanged>>().To<ComponentNameChangedEventHandler>().InSingletonScope();
-            Bind<IAgent>().To<AddConfiguratorDeviceComponentService>().InSingletonScope().WithMetadata(injectAgentAttributeFullName, InjectingAgentType.AddConfiguratorDeviceComponentService);
+            Bind<IAgent>().To<AddConfiguratorDeviceComponentService>().InSingletonScope().WithMetadata(injectAgentAttributeFullName, InjectingAgentType.AddConfiguratorDeviceComponent);
             Bind<IAgent<IFortProxyMessage>>().To<FortProxy>().InSingletonScope();
             Bind<ITaskOrchestratorFactory>().To<TaskOrchestratorFactory>().InSingletonScope();
             Bind<ITaskManagerOrchestratorFactory>().To<TaskManagerOrchestratorFactory>().InSingletonScope();
@@ -170,14 +169,11 @@ namespace ProjectTree
             Bind<IResetServiceFactory>().To<ResetServiceFactory>().InSingletonScope();
             Bind<ISaveProjectServiceFactory>().To<SaveProjectServiceFactory>().InSingletonScope();
             Bind<ICheckComponentAddingPossibilityService>().To<CheckComponentAddingPossibilityService>().InSingletonScope();
-            Bind<IAddCommunicationComponentServiceFactory>().To<AddCommunicationComponentServiceFactory>().InSingletonScope();
-            Bind<IAddCommunicationInterfaceServiceFactory>().To<AddCommunicationInterfaceServiceFactory>().InSingletonScope();
-            Bind<IAddTaskComponentServiceFactory>().To<AddTaskComponentServiceFactory>().InSingletonScope();
-            Bind<IAddVisualizationScreenComponentServiceFactory>().To<AddVisualizationScreenComponentServiceFactory>().InSingletonScope();
-            Bind<ILoadBuildedProjectComponentsService>().To<LoadBuildedProjectComponentsService>().InSingletonScope();
-            Bind<IWriteProjectToDeviceServiceFactory>().To<WriteProjectToDeviceServiceFactory>().InSingletonScope();
-            Bind<ICreateVisualizationComponentServiceFactory>().To<CreateVisualizationComponentServiceFactory>().InSingletonScope();
-            Bind<IVisualizationOrchestratorFactory>().To<VisualizationOrchestratorFactory>().InSingletonScope();
+            Bind<IAddCommunicationComponentService>().To<AddCommunicationComponentService>().InSingletonScope();
+            Bind<IAddCommunicationInterfaceService>().To<AddCommunicationInterfaceService>().InSingletonScope();
+            Bind<IAddNewTaskComponentService>().To<AddNewTaskComponentService>().InSingletonScope();
+            Bind<IAgent>().To<WriteProjectToDeviceService>().InSingletonScope().WithMetadata(injectAgentAttributeFullName, InjectingAgentType.WriteProjectToDeviceService);
+            Bind<IAgent>().To<EnableOnlineModeService>().InSingletonScope().WithMetadata(injectAgentAttributeFullName, InjectingAgentType.EnableOnlineModeService);
         }
     }
 }

@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 
 namespace FunctionalProgramming;
 
-[CollectionBuilder(typeof(FList), nameof(FList.Create))]
+[CollectionBuilder(typeof(FList), nameof(FList.CreateRange))]
 public sealed class FList<T> : IReadOnlyList<T>, IEquatable<FList<T>>
 {
     private readonly ImmutableList<T> _items;
@@ -95,8 +95,8 @@ public static class FList
 {
     public static FListEmpty Empty => default;
 
-    /// <summary>Builds the list of a collection expression: <c>FList&lt;T&gt; list = [a, .. rest];</c></summary>
-    public static FList<T> Create<T>(ReadOnlySpan<T> items) => FList<T>.From(items.ToArray());
+    /// <summary>Also builds the list of a collection expression: <c>FList&lt;T&gt; list = [a, .. rest];</c></summary>
+    public static FList<T> CreateRange<T>(ReadOnlySpan<T> items) => FList<T>.From(items.ToArray());
 
     public static FList<T> CreateRange<T>(params T[] items) => FList<T>.From(items);
     public static FList<T> CreateRange<T>(IEnumerable<T> items) => FList<T>.From(items);

@@ -22,6 +22,7 @@ using ProjectTree.Application.Domain.Events;
 using ProjectTree.Messages.Events;
 using UniformResourceName;
 using static FunctionalProgramming.Prelude;
+using ProjectRepository = ProjectTree.Application.Messages.ProjectRepository;
 
 namespace ProjectTree.Application.ApplicationLayer;
 

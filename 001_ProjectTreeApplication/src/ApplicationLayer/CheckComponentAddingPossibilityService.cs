@@ -14,7 +14,6 @@ using ProjectTree.Application.Domain.Exceptions;
 using ProjectTree.Application.Domain.Project;
 using ProjectTree.Application.Messages;
 using ProjectTree.Application.Messages.ProjectRepository;
-using ProjectTree.Application.ProjectManagement;
 using ProjectTree.Messages.Responses;
 
 namespace ProjectTree.Application.ApplicationLayer

@@ -6,9 +6,7 @@ using AgentModel;
 using AgentModel.Contract;
 using AgentModel.Exceptions;
 using MessageBus;
-using ProjectTree.Application.Infrastructure.Serialization;
 using ProjectTree.Application.Messages;
-using ProjectTree.Application.ProjectManagement;
 using ProjectTree.Messages.Events;
 
 namespace ProjectTree.Application.ApplicationLayer

@@ -7,8 +7,6 @@ using AgentModel.Messages;
 using FunctionalProgramming;
 using MessageBus;
 using MessageBus.ExternalMessages;
-using ProjectBuilding.Messages.ExternalCommands;
-using ProjectBuilding.Messages.ExternalCommandResults;
 using ProjectTree.Application.Domain.Project;
 using ProjectTree.Application.Messages;
 using ProjectTree.Messages.CommandResults;

@@ -9,7 +9,6 @@ using MessageBus;
 using MessageBus.MessageHeaders;
 using PluginsBridge.Messages.CommandResults;
 using PluginsBridge.Messages.Commands;
-using ProjectTree.Application.ApplicationLayer.CommonWorkflowSteps;
 using ProjectTree.Application.Domain.Events;
 using ProjectTree.Application.Domain.Project;
 using ProjectTree.Application.Messages;

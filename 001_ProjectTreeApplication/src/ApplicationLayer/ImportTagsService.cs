@@ -65,6 +65,24 @@ internal sealed partial class ImportTagsService : Orchestrator
         AddRepeatableStep(nameof(OpenComponentTab), OpenComponentTab);
     }
 
+    /// <summary>
+    /// Asks the configurator for the tag map of its device; the single reply goes to
+    /// HandleTagMapResponse.
+    /// </summary>
+    private Task GetTagsFromConfigurator() =>
+        Prelude.Some(_returnAddress.CreateSingleMessageChannel<GetTagMapResponse>(HandleTagMapResponse))
+            .Map(channel => CreateGetTagMapQuery(_returnAddress.CreateHeader(channel)))
+            .Tap(SendGetTagMapQuery);
+
+    /// <summary>
+    /// Hands the stored tag map to the slave device's plugin; the single reply goes to
+    /// HandleLinkToDeviceResult.
+    /// </summary>
+    private Task ImportTagsInPlugin() =>
+        Prelude.Some(_returnAddress.CreateSingleMessageChannel<LinkToDeviceResult>(HandleLinkToDeviceResult))
+            .Map(channel => CreateLinkToDeviceCommand(_returnAddress.CreateHeader(channel)))
+            .Tap(SendLinkToDeviceCommand);
+
     private Task OpenComponentTab()
     {
         // The reply's content is ignored: any OpenComponentEditorTabResult continues the saga.

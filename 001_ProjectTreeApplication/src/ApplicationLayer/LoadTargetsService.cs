@@ -13,7 +13,6 @@ using MessageBus;
 using ProjectTree.Application.Messages;
 using ProjectTree.Messages.Events;
 using FunctionalProgramming;
-using ProjectTree.Application.Infrastructure.Serialization;
 
 namespace ProjectTree.Application.ApplicationLayer
 {

@@ -9,7 +9,6 @@ using AgentModel.Contract;
 using AgentModel.Exceptions;
 using MessageBus;
 using ProjectTree.Application.Domain.Events;
-using ProjectTree.Application.ProjectManagement;
 using ProjectTree.Messages.Events;
 using FunctionalProgramming;
 

@@ -12,7 +12,6 @@ using FunctionalProgramming;
 using MessageBus;
 using ProjectTree.Application.Domain.Project.Commands;
 using ProjectTree.Application.Messages;
-using ProjectTree.Application.ProjectManagement;
 using ProjectTree.Messages.Events;
 
 namespace ProjectTree.Application.ApplicationLayer

@@ -15,7 +15,6 @@ using ProjectTree.Application.Domain.Events;
 using ProjectTree.Application.Domain.Project;
 using ProjectTree.Application.Domain.Project.Commands;
 using ProjectTree.Application.Messages;
-using ProjectTree.Application.ProjectManagement;
 using ProjectTree.Messages.Events;
 
 namespace ProjectTree.Application.ApplicationLayer

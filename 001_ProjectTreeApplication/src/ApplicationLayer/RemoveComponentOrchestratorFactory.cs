@@ -9,7 +9,6 @@ using AgentModel.Implementations.Saga;
 using AgentModel.Messages;
 using MessageBus;
 using ProjectTree.Application.Domain.Project;
-using ProjectTree.Application.ProjectManagement;
 
 namespace ProjectTree.Application.ApplicationLayer
 {

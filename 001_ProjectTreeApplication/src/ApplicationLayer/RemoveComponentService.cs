@@ -111,13 +111,33 @@ internal sealed partial class RemoveComponentService : Orchestrator
     {
         _componentUId = c.ComponentUId;
         _pluginUrn = c.PluginUrn;
-        // This message carries its reply header in Header rather than ReturnAddressHeader, and it
-        // provides no device id.
-        _returnChannelHeader = c.Header;
+        // This message provides no device id.
+        _returnChannelHeader = c.ReturnAddressHeader;
         AddPivotingStep("RemoveConfiguratorDeviceFromExtension", RemoveConfiguratorDeviceFromExtension, null);
         AddRepeatableStep("RemoveConfiguratorDeviceFromProject", RemoveConfiguratorDeviceFromProject);
         AddRepeatableStep("SerializeProject", SerializeProject);
         return Task.CompletedTask;
+    }
+
+    /// <summary>
+    /// The pivot of the POU and task paths. The plugin named by the stored URN is asked to remove
+    /// the component; its RemoveComponentResult comes back on a one-shot channel, and HandleResult
+    /// turns it into ContinueSaga or SagaFailure, so the project is changed only after the plugin
+    /// has removed the component.
+    /// </summary>
+    private Task RemoveComponentFromPlugin()
+    {
+        return SendRemoveCommand(
+            _returnAddress.CreateSingleMessageChannel<PluginsBridge.Messages.CommandResults.RemoveComponentResult>(HandleResult));
+    }
+
+    /// <summary>
+    /// The pivot of the configurator-device path. The configurator is asked to remove the device,
+    /// and its RemoveDeviceResult, arriving on a one-shot channel, continues or fails the saga.
+    /// </summary>
+    private Task RemoveConfiguratorDeviceFromExtension()
+    {
+        return SendRemoveCommand(CreateHeader(_returnAddress.CreateSingleMessageChannel<RemoveDeviceResult>(HandleResult)));
     }
 
     private Task RemovePouComponentFromProject()

@@ -10,7 +10,6 @@ using AgentModel.Contract;
 using AgentModel.Implementations.Saga;
 using AgentModel.Messages;
 using MessageBus;
-using PluginsBridge.Messages.CommandResults;
 using global::JalmenexAlta.Messages.Commands;
 using PluginsBridge.Messages.Commands;
 using ProjectTree.Application.Domain.Project;

@@ -216,7 +216,7 @@ internal class RenameComponentOrchestrator
                        .AsTask(),
                    _ => ContinueSaga(),
                    CompensateSaga,
-                   domainHandlers: _domainHandlers
+                   handler: _domainHandlers
                        .RegisterTransactionalHandler<ComponentRenamed>(ev => _eventsToSend = _eventsToSend.AddLast(ev.To()))
                        .AddTransactionalHandler<ComponentInstanceNameChanged>(ev => _eventsToSend = _eventsToSend
                            .AddLast(new ComponentInstanceNameChangedEvent(ev.ComponentUId, ev.InstanceName)))
@@ -241,8 +241,8 @@ internal class RenameComponentOrchestrator
                     .Tap(project => project
                         .Execute(new ChangeComponentFileNames(_context.ComponentUId, _lastComponentFileNames.Unwrap())))
                     .AsTask(),
-                compensatedHandler: _ => CompensateSaga(),
-                compensationFailureHandler: CriticalCompensationFailure));
+                onSuccess: _ => CompensateSaga(),
+                onFailure: CriticalCompensationFailure));
 
     /// <summary>
     /// The repository hands the current project to the serializer agent; a failed save compensates
@@ -252,8 +252,8 @@ internal class RenameComponentOrchestrator
         => _projectRepository
             .Send(new SerializeProject(project => _projectSerializer.Send(new Serialize(
                 project,
-                continuation: _ => ContinueSaga(),
-                compensation: CompensateSaga))));
+                onProjectSaved: _ => ContinueSaga(),
+                onFailed: CompensateSaga))));
 
     /// <summary>
     /// Requests the tab only when the plugin reported unsaved changes, and ignores the reply.

@@ -9,7 +9,6 @@ using AgentModel.Contract;
 using AgentModel.Implementations.Saga;
 using FunctionalProgramming;
 using ProjectTree.Application.Domain.Project;
-using ProjectTree.Application.Domain.Project.Components;
 using ProjectTree.Application.Messages;
 using ProjectTree.Application.Messages.ProjectRepository;
 using ProjectTree.Messages.Commands;

@@ -16,7 +16,6 @@ using PluginsBridge.Messages.CommandResults;
 using PluginsBridge.Messages.Commands;
 using ProjectTree.Application.Domain.Project;
 using ProjectTree.Application.Domain.Project.Commands;
-using ProjectTree.Application.Domain.Project.Exceptions;
 using ProjectTree.Application.Messages;
 using ProjectTree.Application.Messages.ProjectRepository;
 using ProjectTree.Messages.CommandResults;

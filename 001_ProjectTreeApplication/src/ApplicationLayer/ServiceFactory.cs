@@ -13,9 +13,8 @@ using ProjectTree.Application.ApplicationLayer.OpenProjectSaga;
 using ProjectTree.Application.ApplicationLayer.RemoveCommunicationComponentSaga;
 using ProjectTree.Application.ApplicationLayer.SyncComponentNameSaga;
 using ProjectTree.Application.Messages;
-using ProjectTree.Application.ViewLayer.MemoryLayer;
-using Buffer = ProjectTree.Application.Implementations.Buffer;
-using InjectAgentAttribute = ProjectTree.Application.Bridge.InjectAgentAttribute;
+using AgentModel.Implementations.Saga;
+using InjectAgentAttribute = ProjectTree.Application.InjectAgentAttribute;
 
 namespace ProjectTree.Application.ApplicationLayer;
 

@@ -22,10 +22,10 @@ using ProjectTree.Application.Domain.Project;
 using ProjectTree.Application.Domain.DeviceTarget;
 using ProjectTree.Application.Messages;
 using ProjectTree.Application.Messages.FileSystem;
-using static ProjectTree.Application.Messages.ProjectRepository;
-using static ProjectTree.Application.Messages.DeviceTargetRepository;
+using ProjectTree.Application.Messages.ProjectRepository;
+using ProjectTree.Application.Messages.DeviceTargetRepository;
 using static FunctionalProgramming.Prelude;
-using static ProjectTree.Messages.Events;
+using ProjectTree.Messages.Events;
 using static ProjectTree.Application.Properties.Resources;
 
 namespace ProjectTree.Application.ApplicationLayer;

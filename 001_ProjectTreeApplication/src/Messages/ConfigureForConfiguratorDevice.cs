@@ -15,10 +15,10 @@ public sealed class ConfigureForConfiguratorDevice
     {
         ComponentUId = componentUId;
         PluginUrn = pluginUrn;
-        Header = header;
+        ReturnAddressHeader = header;
     }
 
     internal Guid ComponentUId { get; }
     internal Urn PluginUrn { get; }
-    internal ReturnAddressHeader<RemoveComponentResult> Header { get; }
+    internal ReturnAddressHeader<RemoveComponentResult> ReturnAddressHeader { get; }
 }

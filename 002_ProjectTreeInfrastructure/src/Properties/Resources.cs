@@ -68,5 +68,32 @@ namespace ProjectTree.Infrastructure.Properties {
                 return ResourceManager.GetString("MessageWasDropped", resourceCulture);
             }
         }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The fort tool did not finish in time and was stopped..
+        /// </summary>
+        internal static string FortTimeout {
+            get {
+                return ResourceManager.GetString("FortTimeout", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Project error.
+        /// </summary>
+        internal static string ProjectError {
+            get {
+                return ResourceManager.GetString("ProjectError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The project's source directories could not be updated..
+        /// </summary>
+        internal static string UnknownProjectError {
+            get {
+                return ResourceManager.GetString("UnknownProjectError", resourceCulture);
+            }
+        }
     }
 }

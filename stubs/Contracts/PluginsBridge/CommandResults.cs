@@ -133,6 +133,16 @@ public sealed class RenameComponentResult
         new(true, componentUId, string.Empty, ImmutableArray<string>.Empty, false);
 }
 
+public sealed class SyncComponentNameResult
+{
+    private SyncComponentNameResult(bool isFailure) => IsFailure = isFailure;
+
+    public bool IsFailure { get; }
+
+    public static SyncComponentNameResult AsSuccess() => new(false);
+    public static SyncComponentNameResult AsFailure() => new(true);
+}
+
 /// <summary>The task editor's answer to LinkProgramsToTaskCommand: the links it made.</summary>
 public sealed class LinkProgramsToTaskResult
 {

@@ -151,6 +151,26 @@ public sealed class RenameComponentCommand : Command
 }
 
 /// <summary>
+/// Asks the plug-in to give a component the name <see cref="NewName"/>; unlike a rename, its files
+/// keep their names.
+/// </summary>
+public sealed class SyncComponentNameCommand : Command
+{
+    public SyncComponentNameCommand(ReturnAddressHeader<SyncComponentNameResult> header, Guid componentUId, Urn pluginUrn, string newName)
+    {
+        Header = header;
+        ComponentUId = componentUId;
+        PluginUrn = pluginUrn;
+        NewName = newName;
+    }
+
+    public ReturnAddressHeader<SyncComponentNameResult> Header { get; }
+    public Guid ComponentUId { get; }
+    public Urn PluginUrn { get; }
+    public string NewName { get; }
+}
+
+/// <summary>
 /// Asks the task editor to link the programs <see cref="ProgramNames"/> to the task at the
 /// matching places of <see cref="ProgramExecutionOrders"/>.
 /// </summary>

@@ -22,7 +22,7 @@ class ChangeFileNameByComponentNameOrchestratorFactory(
     IAgent<Exception> errorHandler,
     IAgent<LogMessage> logAgent,
     IRepositoryAgent<Domain.Project.Project> projectRepository,
-    [Bridge.InjectAgent(InjectingAgentType.Serializer)]
+    [InjectAgent(InjectingAgentType.Serializer)]
     IAgent projectSerializer,
     IMessageBus messageBus,
     IReturnAddress returnAddress,

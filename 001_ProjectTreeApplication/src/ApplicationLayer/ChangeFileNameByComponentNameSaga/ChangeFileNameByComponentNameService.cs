@@ -18,6 +18,7 @@ using ProjectTree.Application.Domain.Events;
 using ProjectTree.Application.Domain.Project;
 using ProjectTree.Application.Domain.Project.Commands;
 using ProjectTree.Application.Messages;
+using ProjectSerializer = ProjectTree.Application.Messages.ProjectSerializer;
 using ProjectTree.Messages.CommandResults;
 using ProjectTree.Messages.Events;
 using UniformResourceName;
@@ -44,7 +45,7 @@ class ChangeFileNameByComponentNameService : Orchestrator
         IAgent<Exception> errorHandler,
         IAgent<LogMessage> logAgent,
         IRepositoryAgent<Domain.Project.Project> projectRepository,
-        [Bridge.InjectAgent(InjectingAgentType.Serializer)]IAgent projectSerializer,
+        [InjectAgent(InjectingAgentType.Serializer)]IAgent projectSerializer,
         IMessageBus messageBus,
         IReturnAddress returnAddress,
         ChangeFileNameContext context,

@@ -31,9 +31,12 @@ using ProjectTree.Application.Domain.Project.ModbusMaster.Tcp;
 using ProjectTree.Application.Domain.Project.ModbusSlave;
 using ProjectTree.Application.Messages;
 using ProjectTree.Messages;
-using ProjectTree.Messages.Adapters;
+using DeviceTarget = ProjectTree.Application.Domain.DeviceTarget.DeviceTarget;
 using ProjectTree.Messages.Events;
 using UniformResourceName;
+using ProjectRepository = ProjectTree.Application.Messages.ProjectRepository;
+using DeviceTargetRepository = ProjectTree.Application.Messages.DeviceTargetRepository;
+using ProjectSerializer = ProjectTree.Application.Messages.ProjectSerializer;
 
 namespace ProjectTree.Application.ApplicationLayer.CreateNewComponentSaga;
 
@@ -82,7 +85,7 @@ internal sealed partial class AddCommunicationComponentService(
    /// </summary>
    public Task AddModbusSlave(CommunicationComponentData data)
       => _projectRepository
-         .Send(new UpdateProject(onProjectLoaded: (Option<Domain.Project.Project> option) => option.Match(
+         .Send(new UpdateProject(update: (Option<Domain.Project.Project> option) => option.Match(
                project => _deviceTargetRepository
                   .Ask<Option<DeviceTarget>>(new DeviceTargetRepository.LoadDeviceTargetByUniqueId(project.MetaData.DeviceTargetUIds.Head))
                   .Then(opt => opt.ThrowIfNone<InvalidOperationException>())
@@ -101,9 +104,9 @@ internal sealed partial class AddCommunicationComponentService(
                      project.CreateSnapshot(),
                      onProjectSaved: _ => _messageBus.Send(new ProjectSavedEvent())))),
                () => throw new InvalidOperationException()),
-            onAskProjectFailedHandler: _ => Task.CompletedTask,
-            onRequestCancelledHandler: () => Task.CompletedTask,
-            handlers: _domainHandlers
+            onSuccess: _ => Task.CompletedTask,
+            onFailure: () => Task.CompletedTask,
+            handler: _domainHandlers
                .RegisterTransactionalHandler(HandleModbusSlaveAdded())
                .AddTransactionalHandler(HandleComponentStoragePathsChanged(), _domainHandlers)));
 
@@ -113,7 +116,7 @@ internal sealed partial class AddCommunicationComponentService(
    /// </summary>
    public Task AddModbusTcpMaster(CommunicationComponentData data)
       => _projectRepository
-         .Send(new UpdateProject(onProjectLoaded: (Option<Domain.Project.Project> option) =>
+         .Send(new UpdateProject(update: (Option<Domain.Project.Project> option) =>
             {
                // A missing project becomes an exception here rather than going through a Match, so
                // the rest of the chain runs only on a loaded project.
@@ -134,9 +137,9 @@ internal sealed partial class AddCommunicationComponentService(
                      project.CreateSnapshot(),
                      onProjectSaved: _ => _messageBus.Send(new ProjectSavedEvent())))));
             },
-            onAskProjectFailedHandler: _ => Task.CompletedTask,
-            onRequestCancelledHandler: () => Task.CompletedTask,
-            handlers: _domainHandlers
+            onSuccess: _ => Task.CompletedTask,
+            onFailure: () => Task.CompletedTask,
+            handler: _domainHandlers
                .RegisterTransactionalHandler(HandleTcpMasterComponentAdded())
                .AddTransactionalHandler(HandleComponentStoragePathsChanged(), _domainHandlers)));
 
@@ -147,7 +150,7 @@ internal sealed partial class AddCommunicationComponentService(
    /// </summary>
    public Task AddModbusSerialMaster(CommunicationComponentData data)
       => _projectRepository
-         .Send(new UpdateProject(onProjectLoaded: (Option<Domain.Project.Project> option) =>
+         .Send(new UpdateProject(update: (Option<Domain.Project.Project> option) =>
             {
                var unwrappedOption = option.ThrowIfNone<InvalidOperationException>();
                return unwrappedOption.Tap(project => _deviceTargetRepository
@@ -169,9 +172,9 @@ internal sealed partial class AddCommunicationComponentService(
                      onProjectSaved: _ => _messageBus.Send(new ProjectSavedEvent()),
                      onFailed: () => Task.CompletedTask))));
             },
-            onAskProjectFailedHandler: _ => Task.CompletedTask,
-            onRequestCancelledHandler: () => Task.CompletedTask,
-            handlers: _domainHandlers
+            onSuccess: _ => Task.CompletedTask,
+            onFailure: () => Task.CompletedTask,
+            handler: _domainHandlers
                .RegisterTransactionalHandler(HandleSerialMasterComponentAdded())
                .AddTransactionalHandler(HandleComponentStoragePathsChanged(), _domainHandlers)));
 
@@ -195,13 +198,36 @@ internal sealed partial class AddCommunicationComponentService(
          new PluginsBridge.Messages.ModbusMaster.Serial.SlaveComponent(data.ComponentUId));
 
    /// <summary>
+   /// Asks the parent master's plugin to take the new slave; addToProject runs only after it
+   /// answers with success. A failed answer asks the slave's own plugin to remove the component,
+   /// so the project stays unchanged. The returned task ends with the answer and fails on a failed
+   /// one, so the caller can report the outcome.
+   /// </summary>
+   private Task AddSlaveToMaster(CommunicationComponentData data, Func<Task> addToProject, PluginsBridge.Messages.ProjectComponent child)
+   {
+      var answered = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+      return LoadParentComponentEditorInfo(data.ParentComponentUId)
+         .Then(parentEditorInfo => _messageBus.Send(new AddChildComponentCommand(
+            _returnAddress.CreateHeader(_returnAddress.CreateSingleMessageChannel<AddChildComponentResult>(r =>
+               (r.IsFailure
+                  ? HandleFailureResult(data.ComponentUId, data.PluginUrn)
+                     .Then(() => answered.TrySetException(new InvalidOperationException($"The master did not take the slave {data.ComponentUId}.")))
+                  : addToProject().Then(() => answered.TrySetResult()))
+               .ForwardExceptions(error => Task.FromResult(answered.TrySetException(error))))),
+            data.ParentComponentUId,
+            child,
+            parentEditorInfo.PluginUrn)))
+         .Then(() => answered.Task);
+   }
+
+   /// <summary>
    /// Task.WhenAll starts the announcement and the editor opening together, and the handler
    /// completes when both are done. Connectable components are translated into message form and
    /// collected into an immutable array.
    /// </summary>
    private Func<Domain.Events.ModbusSlave.SlaveAdded, Task> HandleModbusSlaveAdded()
       => ev => Task.WhenAll(
-         _messageBus.Send(new ComponentAddedEvent(new ModbusSlaveComponent(
+         _messageBus.Send(new ComponentAddedEvent(new ProjectTree.Messages.ModbusSlaveComponent(
             ev.UniqueId,
             ev.Name,
             ev.Content.DisplayName,
@@ -338,7 +364,7 @@ internal sealed partial class AddCommunicationComponentService(
       Action<Domain.Project.Project, Component> executeCommand,
       DomainEventHandler handler)
       => _projectRepository
-         .Send(new UpdateProject(onProjectLoaded: (Option<Domain.Project.Project> option) => option.Match(
+         .Send(new UpdateProject(update: (Option<Domain.Project.Project> option) => option.Match(
                project => _deviceTargetRepository
                   .Ask<Option<DeviceTarget>>(new DeviceTargetRepository.LoadDeviceTargetByUniqueId(project.MetaData.DeviceTargetUIds.Head))
                   .IfNone(static Task () => throw new InvalidOperationException())
@@ -348,8 +374,8 @@ internal sealed partial class AddCommunicationComponentService(
                         project.CreateSnapshot(),
                         onProjectSaved: _ => _messageBus.Send(new ProjectSavedEvent())))),
                () => throw new InvalidOperationException()),
-            onAskProjectFailedHandler: static _ => Task.CompletedTask,
-            onRequestCancelledHandler: () => Task.CompletedTask,
+            onSuccess: static _ => Task.CompletedTask,
+            onFailure: () => Task.CompletedTask,
             handler));
 
    /// <summary>

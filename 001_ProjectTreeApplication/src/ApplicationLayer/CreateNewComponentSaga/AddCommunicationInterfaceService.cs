@@ -34,6 +34,7 @@ using UniformResourceName;
 using System.Collections.Immutable;
 using ProjectTree.Application.ApplicationLayer.CreateNewComponentSaga;
 using static FunctionalProgramming.Prelude;
+using DeviceTarget = ProjectTree.Application.Domain.DeviceTarget.DeviceTarget;
 
 namespace ProjectTree.Application.ApplicationLayer.CreateNewComponentSaga;
 
@@ -104,6 +105,30 @@ internal sealed partial class AddCommunicationInterfaceService : IAddCommunicati
             .Tap(handler => SendAddChildCommand(new PluginsBridge.Messages.ModbusMaster.Serial.UartComponent(componentUId), componentUId, parentComponentUId,
                 pluginUrn, _ => handler))
             .Ignore();
+    }
+
+    /// <summary>
+    /// Asks the parent component's plugin to take the new interface; onAdded runs only after it
+    /// answers with success. A failed answer asks the interface's own plugin (pluginUrn) to remove
+    /// the component. The returned task ends with the answer and fails on a failed one, so the
+    /// caller can report the outcome.
+    /// </summary>
+    private Task SendAddChildCommand(ProjectComponent child, Guid componentUId, Guid parentComponentUId, Urn pluginUrn,
+        Func<Unit, Task> onAdded)
+    {
+        var answered = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        return LoadParentComponentEditorInfo(parentComponentUId)
+            .Then(parentEditorInfo => _messageBus.Send(new AddChildComponentCommand(
+                _returnAddress.CreateHeader(_returnAddress.CreateSingleMessageChannel<AddChildComponentResult>(r =>
+                    (r.IsFailure
+                        ? HandleFailureResult(componentUId, pluginUrn)
+                            .Then(() => answered.TrySetException(new InvalidOperationException($"The parent did not take the interface {componentUId}.")))
+                        : onAdded(Unit.Default).Then(() => answered.TrySetResult()))
+                    .ForwardExceptions(error => Task.FromResult(answered.TrySetException(error))))),
+                parentComponentUId,
+                child,
+                parentEditorInfo.Unwrap().PluginUrn)))
+            .Then(() => answered.Task);
     }
 
     /// <summary>

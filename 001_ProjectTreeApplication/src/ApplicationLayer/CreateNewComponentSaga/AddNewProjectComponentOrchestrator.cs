@@ -20,6 +20,8 @@ using ProjectTree.Application.Messages;
 using ProjectTree.Messages.CommandResults;
 using UniformResourceName;
 using static FunctionalProgramming.Prelude;
+using ProjectRepository = ProjectTree.Application.Messages.ProjectRepository;
+using DeviceTargetRepository = ProjectTree.Application.Messages.DeviceTargetRepository;
 
 namespace ProjectTree.Application.ApplicationLayer.CreateNewComponentSaga;
 
@@ -87,7 +89,7 @@ internal sealed class AddNewProjectComponentOrchestrator : Orchestrator
                                 newComponentInstanceName: _context.NewComponentInstanceName, 
                                 newComponentUId: _context.NewComponentUId,
                                 projectPath: projectMetaData.FileName.GetFilePath(),
-                                children: ImmutableList.Create(tuple.Item2.ToDeviceTargetComponent(tuple.Item1))))),
+                                children: ImmutableList.Create(Translator.ToDeviceTargetComponent(tuple.Item2, tuple.Item1))))),
                     () => throw new InvalidOperationException()))
             .MatchError(error => 
                 Task.CompletedTask.Then(() => _errorHandler.Send(error)).Then(SagaFailure), default);

@@ -1,7 +1,8 @@
 /*
- * Adds a task component to the open project within a single project-repository update. The
- * project's first device target is loaded, the named target component's only connector becomes a
- * program-link port, and a TaskComponent built from that port is added by command. After that it
+ * Adds a task component to the open project within a single project-repository update, once the
+ * task manager plugin has taken the new task. The project's first device target is loaded, the
+ * named target component's only connector becomes a program-link port, and a TaskComponent built
+ * from that port is added by command. After that it
  * publishes a component-added event, requests the component's editor tab through a one-shot return
  * channel, and sends a project snapshot to the serializer, which announces the save when it
  * succeeds. Other helpers send a remove command for a failed component and forward storage-path
@@ -27,6 +28,8 @@ using AgentModel.Contract;
 using ProjectTree.Application.Domain.Events;
 using Command = PluginsBridge.Messages.Commands;
 using ProgramLink = ProjectTree.Application.Domain.Project.ProgramLink;
+using DeviceTargetRepository = ProjectTree.Application.Messages.DeviceTargetRepository;
+using ProjectSerializer = ProjectTree.Application.Messages.ProjectSerializer;
 
 namespace ProjectTree.Application.ApplicationLayer.CreateNewComponentSaga;
 
@@ -66,6 +69,31 @@ internal class AddNewTaskComponentService : IAddNewTaskComponentService
         _returnAddress = returnAddress;
         _domainHandlers = domainHandlers;
         _fortDispatcher = fortDispatcher;
+    }
+
+    /// <summary>
+    /// Entry point: the task manager plugin first takes the new task under parentComponentUId, and
+    /// the project is changed only after it answers with success. A failed answer asks the task's
+    /// own plugin to remove the component, so the project stays unchanged. The returned task ends
+    /// with the answer and fails on a failed one, so the caller can report the outcome.
+    /// </summary>
+    public Task AddCyclicTask(Guid componentUId, ImmutableArray<string> fileNames, string targetComponentId,
+        string instanceName, Guid parentComponentUId, Urn pluginUrn)
+    {
+        var answered = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        return _messageBus.Send(new Command.AddChildComponentCommand(
+                _returnAddress.CreateHeader(_returnAddress.CreateSingleMessageChannel<CommandContract.AddChildComponentResult>(r =>
+                    (r.IsFailure
+                        ? HandleFailureResult(componentUId, pluginUrn)
+                            .Then(() => answered.TrySetException(new InvalidOperationException($"The task manager did not take the task {componentUId}.")))
+                        : AddTaskToProject(componentUId, fileNames, targetComponentId, instanceName, pluginUrn,
+                                _domainHandlers.RegisterTransactionalHandler(HandleComponentStoragePathsChanged()))
+                            .Then(() => answered.TrySetResult()))
+                    .ForwardExceptions(error => Task.FromResult(answered.TrySetException(error))))),
+                parentComponentUId,
+                new CyclicTaskComponent(componentUId, FList<PluginsBridge.Messages.ProgramLink>.Empty),
+                TaskManagerComponent.PluginUrn))
+            .Then(() => answered.Task);
     }
 
     /// <summary>

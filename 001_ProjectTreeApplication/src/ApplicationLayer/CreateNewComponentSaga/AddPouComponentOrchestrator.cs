@@ -25,6 +25,9 @@ using UniformResourceName;
 using JalmenexAlta.Messages.Commands;
 using JalmenexAlta.Messages.CommandResults;
 using ProjectTree.Application.Domain.Events;
+using ProjectRepository = ProjectTree.Application.Messages.ProjectRepository;
+using DeviceTargetRepository = ProjectTree.Application.Messages.DeviceTargetRepository;
+using ProjectSerializer = ProjectTree.Application.Messages.ProjectSerializer;
 
 namespace ProjectTree.Application.ApplicationLayer.CreateNewComponentSaga
 {

@@ -9,7 +9,6 @@ using FunctionalProgramming;
 using MessageBus;
 using ProjectTree.Application.Messages;
 using ProjectTree.Application.Domain.Project;
-using Buffer = ProjectTree.Application.Implementations.Buffer;
 
 namespace ProjectTree.Application.ApplicationLayer.CreateNewComponentSaga;
 

@@ -6,7 +6,7 @@ using UniformResourceName;
 
 namespace ProjectTree.Application.ApplicationLayer.CreateNewComponentSaga;
 
-public interface IAddNewTaskComponentService
+public partial interface IAddNewTaskComponentService
 {
     public Task AddCyclicTask(Guid componentUId, ImmutableArray<string> fileNames, string targetComponentId, string instanceName, Guid parentComponentUId, Urn pluginUrn);
 }

@@ -2,7 +2,8 @@
  * Declares the value that carries the inputs for adding a POU component: the new component's id,
  * the device component id, the id of the target component on the device, the instance name, the
  * file names and the trigger. All properties are set once in the constructor. Only the new
- * component id can be read outside the assembly. The service interface declares no members.
+ * component id can be read outside the assembly. This part of the service interface declares no
+ * members; IAddNewTaskComponentService.2.cs holds AddCyclicTask.
  */
 using System.Collections.Immutable;
 using AgentModel;
@@ -10,7 +11,6 @@ using AgentModel.Contract;
 using FunctionalProgramming;
 using PluginsBridge.Messages;
 using PluginsBridge.Messages.CommandResults;
-using ProjectTree.Application.Domain.Project.FileSystemEvents;
 using ProjectTree.Application.Messages;
 
 namespace ProjectTree.Application.ApplicationLayer.CreateNewComponentSaga;
@@ -51,6 +51,6 @@ public struct AddPouComponentContext
     }
 }
 
-public interface IAddNewTaskComponentService
+public partial interface IAddNewTaskComponentService
 {
 }

@@ -7,7 +7,6 @@ using AgentModel.Messages;
 using AgentModel;
 using MessageBus;
 using ProjectTree.Application.Domain.Project;
-using Buffer = ProjectTree.Application.Implementations.Buffer;
 
 namespace ProjectTree.Application.ApplicationLayer.CreateNewComponentSaga;
 

@@ -14,7 +14,6 @@ using AgentModel.Implementations.Saga;
 using FunctionalProgramming;
 using MessageBus;
 using MessageBus.MessageHeaders;
-using OnlineMode.Messages.Constants;
 using JalmenexAlta.Messages.Commands;
 using JalmenexAlta.Messages.Events;
 using ExtensionsBridge.Messages.Commands;
@@ -179,9 +178,8 @@ internal class CreateNewProjectService : Orchestrator
                 settingsComponent
                 .ThrowIfNone<InvalidOperationException>()
                 .Tap(settingsComponentId => _settingsTargetComponentId = settingsComponentId)
-                .Tap(settingsComponentId => _deviceTargetComponent = target.FindComponentById(settingsComponentId)
-                    .Unwrap()
-                    .ToDeviceTargetComponent(target));
+                .Tap(settingsComponentId => _deviceTargetComponent = Translator.ToDeviceTargetComponent(target.FindComponentById(settingsComponentId)
+                    .Unwrap(), target));
             })
             .Peek(target => _deviceVisualConnector = target.FindVisualConnectorByType<Domain.DeviceTarget.DeviceVisualConnector>() ?? 
                 throw new InvalidOperationException())
@@ -351,14 +349,15 @@ internal class CreateNewProjectService : Orchestrator
     /// </summary>
     private Task InitializeFort() =>
         _deviceFileNames.Bind(list => _communicationVisualConnector
-            .Map(connector => list.Add(connector.CoreFilePath))
+            .Where(connector => connector.CoreFilePath is not null)
+            .Map(connector => list.Add(Path.Combine(_projectDirectory, connector.CoreFilePath)))
             .Or(() => list))
         .Map(list => list.Select(fileName => Path.GetRelativePath(_projectDirectory, Path.GetDirectoryName(fileName) ?? throw new InvalidOperationException())).Distinct())
         .Tap(directoryPaths => _fortDispatcher.Send(
             new Initialize(
                 _projectDirectory, 
                 _context.Authors,
-                onSuccess: () => _fortDispatcher.Send(
+                onInitialized: () => _fortDispatcher.Send(
                     new UpdateSourceDirectories(
                         [.. directoryPaths],
                         _projectDirectory,

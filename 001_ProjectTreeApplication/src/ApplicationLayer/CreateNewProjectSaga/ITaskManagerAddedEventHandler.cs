@@ -6,7 +6,6 @@ using AgentModel.Implementations.Saga;
 using AgentModel.Messages;
 using MessageBus;
 using ProjectTree.Application.Domain.Events;
-using ProjectTree.Application.ViewLayer.TaskTree.Subscribers.Events;
 
 namespace ProjectTree.Application.ApplicationLayer.CreateNewProjectSaga;
 

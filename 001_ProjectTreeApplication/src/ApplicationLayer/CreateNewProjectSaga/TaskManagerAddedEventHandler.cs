@@ -32,7 +32,7 @@ internal sealed class TaskManagerAddedEventHandler : ITaskManagerAddedEventHandl
                        throw new InvalidOperationException();
                    }
 
-                   return _messageBus.Send(new Messages.Events.TaskManagerAddedEvent(
+                   return _messageBus.Send(new ProjectTree.Messages.Events.TaskManagerAddedEvent(
                                                evUniqueId: ev.UniqueId,
                                                taskManagerComponentInstanceName: ev.InstanceName,
                                                connectableComponents: ImmutableCollectionsMarshal.AsImmutableArray(

@@ -28,7 +28,6 @@ using ProjectTree.Application.Messages;
 using ProjectTree.Application.Messages.ProjectRepository;
 using ProjectTree.Messages.CommandResults;
 using ProjectTree.Messages.Events;
-using ProjectTree.Messages.Models;
 using static FunctionalProgramming.Prelude;
 
 namespace ProjectTree.Application.ApplicationLayer.LinkProgramToTaskSaga;
@@ -92,6 +91,22 @@ internal sealed partial class LinkProgramsToTaskService : Orchestrator
             .Then(option => option.Unwrap())
             .Then(editorInfo => _componentEditorInfo = editorInfo)
             .Then(ContinueSaga);
+
+    /// <summary>
+    /// Asks the task's plugin to link the programs; HandleLinkInPluginResult decides on its single
+    /// reply whether the saga goes on.
+    /// </summary>
+    private Task LinkInPlugin() =>
+        Some(_returnAddress.CreateSingleMessageChannel<LinkProgramsToTaskResult>(HandleLinkInPluginResult))
+            .Map(channel => CreateLinkInPluginCommand(_returnAddress.CreateHeader(channel)))
+            .Tap(command => _messageBus.Send(command));
+
+    /// <summary>
+    /// Records the links in the project; every ProgramLinkedToTask the task raises is published on
+    /// the bus within the same update.
+    /// </summary>
+    private Task LinkInProject() =>
+        LinkInProjectRepository(_domainHandlers.RegisterTransactionalHandler<ProgramLinkedToTask>(PublishProgramLinked));
 
     /// <summary>
     /// The saga does not advance when the command is sent. It advances only when the single reply

@@ -6,12 +6,15 @@
  */
 using AgentModel;
 using AgentModel.Contract;
+using FunctionalProgramming;
 using MessageBus;
 using ProjectBuilding.Messages.CommandResults;
 using ProjectTree.Application.Domain.Project;
 using ProjectTree.Application.Messages.OnlineMode;
+using ProjectTree.Application.Messages.ProjectRepository;
 using System.Runtime.InteropServices;
 using Command = ProjectBuilding.Messages.Commands.GenerateProjectRevisionCommand;
+using static FunctionalProgramming.Prelude;
 
 namespace ProjectTree.Application.ApplicationLayer.OnlineMode
 {
@@ -52,6 +55,25 @@ namespace ProjectTree.Application.ApplicationLayer.OnlineMode
             // with the warning icon and the error's header.
             return result => result.Handle(() => Task.CompletedTask,
                    errorData => _messageBus.Send(!errorData.IsWarning ? new global::JalmenexAlta.Messages.Commands.ShowNotificationCommand(errorData.Message, errorData.Header) : new global::JalmenexAlta.Messages.Commands.ShowMessageViewCommand(errorData.Message, global::JalmenexAlta.Messages.Commands.MessageIcon.Warning, errorData.Header)));
+        }
+
+        /// <summary>
+        /// Loads the single project and starts the revision request for it. A missing project throws
+        /// InvalidOperationException, which reaches the error handler. The request header is completed
+        /// once the revision request is sent, whether or not loading succeeded.
+        /// </summary>
+        private Task Handle(EnableOnlineMode msg)
+        {
+            return TryCatch(() => _projectRepository.Ask<Project>(LoadSingleProject.Instance)
+                    .AsOption()
+                    .IfNone(() => throw new InvalidOperationException())
+                    .Tap(Handle))
+                .Finally(() =>
+                {
+                    msg.Header.Complete();
+                    return Task.CompletedTask;
+                })
+                .MatchError(exception => _errorHandler.Send(exception));
         }
 
         private Task Handle(Project project)

@@ -213,8 +213,8 @@ internal sealed partial class CommunicationComponentOrchestrator : Orchestrator
     /// InvalidOperationException) and runs ExecuteAddComponentCommand on it. The second continues
     /// the saga, and the third fails it. Non-transactional handlers exist only for the Modbus
     /// slave, TCP master and serial master events; they start child orchestrators. The
-    /// transactional ones record editor info and publish ComponentOpenedEvent, including the
-    /// multiple-UART handler, whose code is not in this class.
+    /// transactional ones record editor info and publish ComponentOpenedEvent; the multiple-UART
+    /// handler hands its event to the communications orchestrator.
     /// </summary>
     private Task AddComponentToProject() =>
         _domainHandlers
@@ -256,8 +256,15 @@ internal sealed partial class CommunicationComponentOrchestrator : Orchestrator
             .Ignore();
     
     /// <summary>
+    /// Counts this component as opened on the shared trigger.
+    /// </summary>
+    protected override Task OnSagaCompleted() =>
+        _trigger.Signal();
+
+    /// <summary>
     /// Runs when the saga fails. It marks the component unavailable with the localized tooltip
-    /// title and message, then completes the failure only after that send finishes.
+    /// title and message, then completes the failure only after that send finishes. The shared
+    /// trigger takes its error path, since the children of this component will never open.
     /// </summary>
     protected override Task OnSagaFailed() =>
         _messageBus
@@ -266,7 +273,8 @@ internal sealed partial class CommunicationComponentOrchestrator : Orchestrator
                     _componentUId,
                     Properties.Resources.UnavailableComponentToolTipMessage,
                     Properties.Resources.UnavailableComponentToolTipTitle))
-            .Then(CompleteSagaFailure);
+            .Then(CompleteSagaFailure)
+            .Then(_trigger.SignalError);
     
     /// <summary>
     /// Turns each saved name into a path under the project's path. Path.Combine joins relative
@@ -383,6 +391,13 @@ internal sealed partial class CommunicationComponentOrchestrator : Orchestrator
                 .Match(
                     _ => throw new InvalidOperationException(), 
                     () => _messageBus.Send(new ComponentOpenedEvent(Translator.To((NewProjectComponentSnapshot)ev.Uart))));
+
+    /// <summary>
+    /// A UART used by more than one component is reported to the communications orchestrator,
+    /// which publishes all such reports together once every component is open.
+    /// </summary>
+    private Func<MultipleUartUsageDetected, Task> HandleMultipleUartUsageDetected() =>
+        ev => _communicationsOrchestrator.Send(ev);
 
     /// <summary>
     /// Once the Modbus slave is added, its children are started with the new slave's id as their

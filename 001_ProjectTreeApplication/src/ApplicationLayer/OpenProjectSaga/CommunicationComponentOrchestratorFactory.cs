@@ -5,6 +5,7 @@
  * also passes itself to every orchestrator it builds.
  */
 using AgentModel.Contract;
+using AgentModel.Implementations.Saga;
 using MessageBus;
 using ProjectTree.Application.BoundaryObjects;
 using ProjectTree.Application.Domain;

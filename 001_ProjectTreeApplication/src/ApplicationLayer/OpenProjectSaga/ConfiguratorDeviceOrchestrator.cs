@@ -119,6 +119,14 @@ internal class ConfiguratorDeviceOrchestrator : Orchestrator
 				_domainHandlers.RegisterTransactionalHandler<ConfiguratorDeviceAdded>(HandleConfiguratorDeviceAdded())
 					.AddTransactionalHandler(HandleInvalidConfiguratorDeviceAdded(), _domainHandlers)));
 
+	/// <summary>
+	/// The device counts as handled on the shared trigger whether it opened or not, so one
+	/// unreadable device does not hold up the open saga.
+	/// </summary>
+	protected override Task OnSagaCompleted() => _trigger.Signal();
+
+	protected override Task OnSagaFailed() => _trigger.Signal();
+
     private Func<ConfiguratorDeviceAdded, Task> HandleConfiguratorDeviceAdded() =>
 	    ev => _messageBus.Send(new ConfiguratorDeviceAddedEvent(
 		    ev.ConfiguratorDevice.UniqueId,

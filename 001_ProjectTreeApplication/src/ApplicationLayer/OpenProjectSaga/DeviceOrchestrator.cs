@@ -64,7 +64,7 @@ partial class DeviceOrchestrator : Orchestrator
             ).Then((TargetComponent component) => Prelude.Some(Trigger.CreateByCount(2, ContinueSaga, () => SagaFailure(_failedReason.Unwrap())))
                 .Tap(trigger => _messageBus.Send(new OpenComponentFromFileCommand(_returnAddress.CreateHeader<OpenComponentFromFileResult>(_returnAddress.CreateSingleMessageChannel((OpenComponentFromFileResult r) =>
                     r.Handle((ProjectComponent _, ImmutableArray<string> _) => trigger.Signal(),
-                    _ => Task.CompletedTask.Then(() => _failedReason = string.Format(Resources.Log_OpenDeviceFromFileFailedReason, _context.Device.FileNames.ComponentName))
+                    _ => Task.CompletedTask.Then(() => _failedReason = string.Format(Resources.Log_OpenDeviceFromFileFailedReason, _context.Device.FileNames.ComponentName, _context.Device.InstanceName))
                         .Then(() => trigger.SignalError())))),
                     [.. _context.Device.FileNames.GetFileNames()],
                     _context.Device.Content.PluginUrn,
@@ -102,4 +102,14 @@ partial class DeviceOrchestrator : Orchestrator
                 _context.Device.ConnectionSettings.Content.PluginUrn)))
             .Ignore();
     }
+
+    /// <summary>
+    /// Tells the open saga that the device is open.
+    /// </summary>
+    protected override Task OnSagaCompleted() => _trigger.Signal(State.DeviceOpened);
+
+    /// <summary>
+    /// A device whose files cannot be opened fails the open saga.
+    /// </summary>
+    protected override Task OnSagaFailed() => _trigger.SignalError();
 }

@@ -6,7 +6,6 @@ using AgentModel.Contract;
 using AgentModel.Implementations.Saga;
 using ProjectTree.Application.BoundaryObjects;
 using ProjectTree.Application.Domain.Project;
-using Buffer = ProjectTree.Application.Implementations.Buffer;
 
 namespace ProjectTree.Application.ApplicationLayer.OpenProjectSaga;
 

@@ -4,7 +4,6 @@
 using AgentModel.Contract;
 using AgentModel.Implementations.Saga;
 using ProjectTree.Application.Domain.Project;
-using Buffer = ProjectTree.Application.Implementations.Buffer;
 
 namespace ProjectTree.Application.ApplicationLayer.OpenProjectSaga;
 

@@ -6,7 +6,6 @@ using AgentModel.Implementations.Saga;
 using AgentModel.Messages;
 using AgentModel;
 using MessageBus;
-using Buffer = ProjectTree.Application.Implementations.Buffer;
 
 namespace ProjectTree.Application.ApplicationLayer.OpenProjectSaga;
 

@@ -3,7 +3,6 @@
  */
 using AgentModel.Contract;
 using AgentModel.Implementations.Saga;
-using Buffer = ProjectTree.Application.Implementations.Buffer;
 
 namespace ProjectTree.Application.ApplicationLayer.OpenProjectSaga;
 

@@ -5,7 +5,6 @@ using AgentModel.Contract;
 using AgentModel.Implementations.Saga;
 using FunctionalProgramming;
 using ProjectTree.Application.BoundaryObjects;
-using Buffer = ProjectTree.Application.Implementations.Buffer;
 
 namespace ProjectTree.Application.ApplicationLayer.OpenProjectSaga;
 

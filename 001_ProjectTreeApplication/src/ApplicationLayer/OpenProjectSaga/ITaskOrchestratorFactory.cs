@@ -5,7 +5,6 @@ using AgentModel;
 using AgentModel.Implementations.Saga;
 using ProjectTree.Application.Domain.DeviceTarget;
 using ProjectTree.Application.Domain.Project;
-using Buffer = ProjectTree.Application.Implementations.Buffer;
 
 namespace ProjectTree.Application.ApplicationLayer.OpenProjectSaga;
 

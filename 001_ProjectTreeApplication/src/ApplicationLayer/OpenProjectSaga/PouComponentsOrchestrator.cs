@@ -82,6 +82,12 @@ internal sealed class PouComponentsOrchestrator
     /// </summary>
     private Task OpenAllPouComponentsFromFile()
     {
+        // With nothing to open there is no reply to wait for, so the saga continues at once.
+        if (_context.PouComponents.IsEmpty)
+        {
+            return ContinueSaga();
+        }
+
         // One signal is expected per component, so with three components ContinueSaga runs after
         // the third reply, whatever mix of successes and failures came back.
         return Trigger

@@ -197,6 +197,53 @@ internal partial class ProjectOrchestrator : Orchestrator {
             .Then(ContinueSaga);
 
     /// <summary>
+    /// Creates the saga trigger first, so every child can signal it, then builds the project from
+    /// the devices read from the file, announces that its creation started, adds each device's
+    /// components and hands the project to the repository. The step ends through the trigger,
+    /// once every part has reported; a failure on the way fails the saga.
+    /// </summary>
+    private Task CreateProjectFromDeserializedData() =>
+        _devices
+            .ToResult(() => new InvalidOperationException())
+            .Tap(CreateSagaTrigger)
+            .Bind(BuildProject)
+            .Tap(NotifyProjectCreationStarted)
+            .Bind(AddDeviceComponents)
+            .Tap(AddProjectToRepository)
+            .OnFailure(_ => SagaFailure());
+
+    /// <summary>
+    /// Runs once the repository holds the project: it publishes ProjectCreatedEvent, opens the
+    /// configurator devices and includes the libraries of the project's directory. A failure
+    /// fails the saga.
+    /// </summary>
+    private Task OnProjectCreated(Domain.Events.ProjectCreated ev) =>
+        _messageBus.Send(new Events.ProjectCreatedEvent(
+                ev.ProjectUId,
+                ev.FileName.Value,
+                FList.Empty.Add(ev.ProjectDeviceTargetUId)))
+            .Then(() => AddConfiguratorDevices(ev.FileName))
+            .Bind(GetProjectDirectoryPath)
+            .Tap(IncludeLibraries)
+            .OnFailure(_ => SagaFailure());
+
+    /// <summary>
+    /// The device's tasks are in the project now, so its POUs are opened: a program finds its links
+    /// from the tasks when it is added. The POU orchestrator signals AllPouComponentsOpened however
+    /// it ends; POU data that cannot be resolved fails the saga trigger.
+    /// </summary>
+    private Task Handle(Messages.OpenProjectSaga.AllTasksOpenedFromFile arg) =>
+        ToPouComponentContextsBy(arg.DeviceUId, arg.DeviceTargetUId)
+            .Tap(contexts => _pouComponentsOrchestratorFactory
+                .Create(new PouContext(
+                    contexts,
+                    () => _sagaTrigger.Unwrap().Signal(State.AllPouComponentsOpened),
+                    arg.DeviceUId,
+                    _pouUId))
+                .Start())
+            .OnFailure(_ => _sagaTrigger.Unwrap().SignalError());
+
+    /// <summary>
     /// Unwrap throws if CreateSagaTrigger has not run, so this reply is only handled correctly once
     /// the trigger exists.
     /// </summary>
@@ -519,7 +566,7 @@ internal partial class ProjectOrchestrator : Orchestrator {
             State.All,
             ContinueSaga,
             SagaFailure,
-            Timeout.AsInfinite());
+            AgentModel.Timeout.AsInfinite());
 
     /// <summary>
     /// Loads every device's target concurrently. Any missing target, project id, author or version
@@ -553,7 +600,7 @@ internal partial class ProjectOrchestrator : Orchestrator {
         let handler = _domainHandlers
             .RegisterHandler<Domain.Events.ProjectCreated>(HandleProjectCreated())
             .AddHandler(HandleDeviceAdded(), _domainHandlers)
-        select (devices.SelectMany(_ => targets, (device, target) => (device, target)), project, handler, projectUId);
+        select (devices.Zip(targets).ToFList(), project, handler, projectUId);
 
     /// <summary>
     /// Publishes the target file names and ids taken from the device-target pairs, together with

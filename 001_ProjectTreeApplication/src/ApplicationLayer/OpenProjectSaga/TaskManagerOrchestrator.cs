@@ -127,6 +127,13 @@ internal partial class TaskManagerOrchestrator : Orchestrator
     }
 
     /// <summary>
+    /// The pivot: AddTaskManager publishes the task manager and asks the plug-in to create it, and
+    /// the plug-in's reply moves the saga on. A task manager that cannot be added fails the saga.
+    /// </summary>
+    private Task CreateTaskManager() =>
+        AddTaskManager().OnFailure(OnAddTaskManagerFailed);
+
+    /// <summary>
     /// Each task orchestrator is started only after its component lookup resolves; a missing
     /// component makes GetComponent throw for that task instead of skipping it.
     /// </summary>
@@ -139,7 +146,7 @@ internal partial class TaskManagerOrchestrator : Orchestrator
         // the option and IfNone calls ContinueSaga directly, since no orchestrator would exist to
         // drive a trigger. The absolute-path resolver is built once per call and reused for all
         // tasks.
-        return _deviceTargetRepo.Ask(new LoadDeviceTargetByUniqueId(_state.DeviceTargetUId))
+        return _deviceTargetRepo.Ask<Option<DeviceTarget>>(new LoadDeviceTargetByUniqueId(_state.DeviceTargetUId))
             .IfNone(() => throw new InvalidOperationException())
             .Select(deviceTarget => (deviceTarget, tasksCount: _deserializedTasks.Count()))
             .Where(static c => c.tasksCount > 0)
@@ -193,7 +200,7 @@ internal partial class TaskManagerOrchestrator : Orchestrator
         DeserializedProjectComponentData data,
         string deviceTargetUId,
         Func<string, string> getAbsolutePath) =>
-        _deviceTargetRepo.Ask(new LoadComponentById(data.TargetComponentId, deviceTargetUId))
+        _deviceTargetRepo.Ask<Option<Component>>(new LoadComponentById(data.TargetComponentId, deviceTargetUId))
             .Match(
                 component =>
                     (component: component,

@@ -124,6 +124,13 @@ namespace ProjectTree.Application.ApplicationLayer.OpenProjectSaga
                 );
         }
 
+        private Task AddTaskToManager()
+        {
+            // The opened component becomes a child of the task manager in the plug-in; the reply
+            // continues or fails the saga.
+            return AddChildComponent(_returnAddress.CreateSingleMessageChannel<AddChildComponentResult>(HandleAddChildComponentResult));
+        }
+
         private Task AddTaskToProject()
         {
             // The TaskAdded and ProgramLinkedToTask handlers are combined and sent along with the
@@ -186,13 +193,30 @@ namespace ProjectTree.Application.ApplicationLayer.OpenProjectSaga
                 .Ignore();
         }
 
+        protected override Task OnSagaCompleted()
+        {
+            // Tells the task manager that this task is done.
+            return _trigger.Signal();
+        }
+
         protected override Task OnSagaFailed()
         {
             // The unavailable mark uses _taskUId, unlike the open failure path, which marks the
             // UId returned by the plugin. The project rollback starts only after that send
-            // completes.
+            // completes; the task manager is told this task is done either way.
             return _messageBus.Send(new MarkComponentAsUnavailableCommand(_taskUId, Resources.UnavailableComponentToolTipMessage, Resources.UnavailableComponentToolTipTitle))
-                .Then(() => _projectRepo.Send(new AsyncUpdateProject(project => project.Then(OnFailure))));
+                .Then(() => _projectRepo.Send(new AsyncUpdateProject(project => project.Match(OnFailure, () => Task.CompletedTask), _ => Task.CompletedTask, () => Task.CompletedTask)))
+                .Then(_trigger.Signal);
+        }
+
+        private Task OnFailure(Domain.Project.Project project)
+        {
+            // Takes the task back out of the project when AddTaskToProject put it there; a project
+            // without it is left as it is.
+            return project.FindComponentEditorInfo(_taskUId)
+                .Bind(_ => project.CreateSnapshot().Device)
+                .Tap(device => project.Execute(new RemoveTaskComponent(_taskUId, device.UniqueId)))
+                .Ignore();
         }
 
         private Task HandleAddChildComponentResult(AddChildComponentResult r)

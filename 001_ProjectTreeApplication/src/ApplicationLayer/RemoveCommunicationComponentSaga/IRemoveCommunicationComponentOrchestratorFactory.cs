@@ -5,7 +5,6 @@ using AgentModel.Contract;
 using AgentModel.Implementations.Saga;
 using AgentModel.Messages;
 using MessageBus;
-using ProjectTree.Application.ApplicationLayer.CommonWorkflowSteps;
 using ProjectTree.Application.Domain.Project;
 
 namespace ProjectTree.Application.ApplicationLayer.RemoveCommunicationComponentSaga;

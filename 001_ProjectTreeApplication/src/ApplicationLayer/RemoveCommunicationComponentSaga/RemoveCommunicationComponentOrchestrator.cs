@@ -80,7 +80,7 @@ internal sealed class RemoveCommunicationComponentOrchestrator : Orchestrator
                 Trigger.Create(
                     ContinueSaga,
                     SagaFailure,
-                    Timeout.AsInfinite())));
+                    AgentModel.Timeout.AsInfinite())));
 
     /// <summary>
     /// Each child's own cascade is started at once, and none awaits another. The count trigger

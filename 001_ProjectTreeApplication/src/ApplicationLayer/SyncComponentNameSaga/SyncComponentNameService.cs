@@ -46,6 +46,21 @@ internal sealed partial class SyncComponentNameService : Orchestrator
 		AddRepeatableStep(nameof(SyncInProject), SyncInProject);
 	}
 
+	/// <summary>
+	/// The plugin that owns the component is asked to take the new name; its files keep theirs. The
+	/// reply comes back on a one-shot channel, and a failed one fails the saga before the project
+	/// is touched.
+	/// </summary>
+	private Task SyncInPlugin()
+	{
+		return _messageBus.Send(new PluginsBridge.Messages.Commands.SyncComponentNameCommand(
+			_returnAddress.CreateHeader(_returnAddress.CreateSingleMessageChannel<PluginsBridge.Messages.CommandResults.SyncComponentNameResult>(
+				result => result.IsFailure ? SagaFailure() : ContinueSaga())),
+			_context.ComponentUId,
+			_context.PluginUrn,
+			_context.NewName));
+	}
+
 	private Task SyncInProject()
 	{
 		return _projectRepository.Send(

@@ -25,6 +25,7 @@ using ProjectTree.Application.Messages;
 using ProjectTree.Messages.CommandResults;
 using ProjectTree.Messages.Events;
 using UniformResourceName;
+using RemoveComponentResult = ProjectTree.Messages.CommandResults.RemoveComponentResult;
 
 namespace ProjectTree.Application.ApplicationLayer.UnlinkProgramFromTaskSaga;
 

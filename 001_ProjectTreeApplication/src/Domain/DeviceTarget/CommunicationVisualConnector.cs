@@ -9,10 +9,16 @@ namespace ProjectTree.Application.Domain.DeviceTarget
     internal sealed class CommunicationVisualConnector : BaseVisualConnector
     {
         internal string ConnectorId { get; }
+        /// <summary>
+        /// The communications core source file the target names, relative to the project folder;
+        /// null when it names none. Its folder becomes a source folder of a new project.
+        /// </summary>
+        internal string CoreFilePath { get; }
 
-        internal CommunicationVisualConnector(string programConnectorId)
+        internal CommunicationVisualConnector(string programConnectorId, string coreFilePath = null)
         {
             ConnectorId = programConnectorId;
+            CoreFilePath = coreFilePath;
         }
 
         protected override IEnumerable<object> GetEqualityAttributes()

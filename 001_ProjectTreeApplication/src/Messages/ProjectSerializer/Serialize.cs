@@ -9,5 +9,10 @@ namespace ProjectTree.Application.Messages.ProjectSerializer;
 
 internal sealed class Serialize : Command<Unit>
 {
+    internal Serialize(ProjectSnapshot project, Func<Unit, Task> onProjectSaved, Func<Task> onFailed = null) : base(onProjectSaved, onFailed ?? (() => Task.CompletedTask))
+    {
+        Project = project;
+    }
+
     internal ProjectSnapshot Project { get; }
 }

@@ -1,0 +1,8 @@
+/*
+ * Marker for the messages the FortProxy agent handles (Initialize, UpdateSourceDirectories).
+ */
+namespace ProjectTree.Application.Messages;
+
+public interface IFortProxyMessage
+{
+}
