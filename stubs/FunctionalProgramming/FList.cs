@@ -7,7 +7,7 @@ using System.Runtime.CompilerServices;
 namespace FunctionalProgramming;
 
 [CollectionBuilder(typeof(FList), nameof(FList.CreateRange))]
-public sealed class FList<T> : IReadOnlyList<T>, IEquatable<FList<T>>
+public sealed class FList<T> : IReadOnlyCollection<T>, IEquatable<FList<T>>
 {
     private readonly ImmutableList<T> _items;
 
@@ -24,10 +24,11 @@ public sealed class FList<T> : IReadOnlyList<T>, IEquatable<FList<T>>
 
     public int Count => _items.Count;
     public bool IsEmpty => _items.IsEmpty;
-    public T this[int index] => _items[index];
 
+    /// <summary>The first item; an empty list has none and throws.</summary>
     public T Head => _items.IsEmpty ? throw new InvalidOperationException("An empty FList has no head.") : _items[0];
 
+    /// <summary>The items after the first; empty for an empty list.</summary>
     public FList<T> Tail => _items.IsEmpty ? Empty : Wrap(_items.RemoveAt(0));
 
     public FList<T> AddFirst(T item) => Wrap(_items.Insert(0, item));
@@ -41,9 +42,6 @@ public sealed class FList<T> : IReadOnlyList<T>, IEquatable<FList<T>>
 
     public FList<R> Select<R>(Func<T, R> map) => FList<R>.From(_items.Select(map));
     public FList<R> SelectMany<R>(Func<T, IEnumerable<R>> map) => FList<R>.From(_items.SelectMany(map));
-
-    public FList<R> SelectMany<U, R>(Func<T, IEnumerable<U>> map, Func<T, U, R> project) =>
-        FList<R>.From(_items.SelectMany(map, project));
 
     /// <summary>Maps each item and keeps the values of the Somes.</summary>
     public FList<R> Choose<R>(Func<T, Option<R>> choose)
@@ -80,9 +78,6 @@ public sealed class FList<T> : IReadOnlyList<T>, IEquatable<FList<T>>
     }
 
     public override string ToString() => $"[{string.Join(", ", _items)}]";
-
-    public static bool operator ==(FList<T>? left, FList<T>? right) => left?.Equals(right) ?? right is null;
-    public static bool operator !=(FList<T>? left, FList<T>? right) => !(left == right);
 }
 
 /// <summary>The empty FList that converts to an <see cref="FList{T}"/> of any T.</summary>
@@ -95,11 +90,10 @@ public static class FList
 {
     public static FListEmpty Empty => default;
 
+    public static FList<T> CreateRange<T>(params T[] items) => FList<T>.From(items);
+
     /// <summary>Also builds the list of a collection expression: <c>FList&lt;T&gt; list = [a, .. rest];</c></summary>
     public static FList<T> CreateRange<T>(ReadOnlySpan<T> items) => FList<T>.From(items.ToArray());
-
-    public static FList<T> CreateRange<T>(params T[] items) => FList<T>.From(items);
-    public static FList<T> CreateRange<T>(IEnumerable<T> items) => FList<T>.From(items);
 
     public static FList<T> ToFList<T>(this IEnumerable<T> items) => FList<T>.From(items);
 
@@ -111,8 +105,8 @@ public static class FList
 
 public static class FListInterlocked
 {
-    /// <summary>Replaces the list at <paramref name="location"/> with <paramref name="update"/> of it,
-    /// retrying while another thread changed it in between.</summary>
+    /// <summary>Replaces the list at <paramref name="location"/> with <paramref name="update"/> of it and
+    /// <paramref name="arg"/>, again while another thread changed it in between.</summary>
     public static FList<T> Update<T, TArg>(ref FList<T> location, Func<FList<T>, TArg, FList<T>> update, TArg arg)
     {
         while (true)

@@ -59,12 +59,8 @@ public readonly struct Option<T> : IEquatable<Option<T>>
         return this;
     }
 
-    /// <summary>
-    /// Runs <paramref name="action"/> on the value when it satisfies <paramref name="predicate"/>; gives the
-    /// option on. The action gives Unit (a throw fits), so a function giving a Task binds to the
-    /// asynchronous If of <see cref="OptionExtensions"/> instead and is awaited.
-    /// </summary>
-    public Option<T> If(Func<T, bool> predicate, Func<T, Unit> action)
+    /// <summary>Runs <paramref name="action"/> on the value when it satisfies <paramref name="predicate"/>; gives the option on.</summary>
+    public Option<T> If(Func<T, bool> predicate, Action<T> action)
     {
         if (IsSome && predicate(_value)) action(_value);
         return this;

@@ -1,8 +1,10 @@
-// Stands in for the maker's FunctionalProgramming library (not available): the operations on Option<T>.
+// Stands in for the maker's FunctionalProgramming library (not available): the operations on Option<T>
+// and on the async pipeline Task<Option<T>>, where the task is awaited and the same operation applied.
 namespace FunctionalProgramming;
 
 public static class OptionExtensions
 {
+    /// <summary>Some(value), or None when the value is null.</summary>
     public static Option<T> AsOption<T>(this T value) => Option<T>.Of(value);
 
     public static Option<T> Some<T>(this T value) => Option<T>.Of(value);
@@ -10,6 +12,7 @@ public static class OptionExtensions
     public static Option<V> GetValueOrNone<K, V>(this IDictionary<K, V> dictionary, K key) =>
         dictionary.TryGetValue(key, out var value) ? Option<V>.Of(value) : default;
 
+    /// <summary>A map to null gives None.</summary>
     public static Option<R> Map<T, R>(this Option<T> option, Func<T, R> map) =>
         option.TryGet(out var value) ? Option<R>.Of(map(value)) : default;
 
@@ -18,9 +21,6 @@ public static class OptionExtensions
 
     public static Option<R> Bind<T, R>(this Option<T> option, Func<T, Option<R>> bind) =>
         option.TryGet(out var value) ? bind(value) : default;
-
-    public static async Task<Option<R>> Bind<T, R>(this Option<T> option, Func<T, Task<Option<R>>> bind) =>
-        option.TryGet(out var value) ? await bind(value).ConfigureAwait(false) : default;
 
     public static Option<T> Where<T>(this Option<T> option, Func<T, bool> predicate) =>
         option.TryGet(out var value) && predicate(value) ? option : default;
@@ -31,6 +31,7 @@ public static class OptionExtensions
         return option;
     }
 
+    /// <summary>Awaits the action on the value, then gives the same option.</summary>
     public static async Task<Option<T>> Tap<T>(this Option<T> option, Func<T, Task> action)
     {
         if (option.TryGet(out var value)) await action(value).ConfigureAwait(false);
@@ -50,12 +51,6 @@ public static class OptionExtensions
     /// <summary>The value, or the default of T when None.</summary>
     public static T GetOrElse<T>(this Option<T> option) => option.TryGet(out var value) ? value : default!;
 
-    public static async Task<Option<T>> IfNone<T>(this Option<T> option, Func<Task> action)
-    {
-        if (option.IsNone) await action().ConfigureAwait(false);
-        return option;
-    }
-
     public static T Unwrap<T>(this Option<T> option) =>
         option.TryGet(out var value)
             ? value
@@ -64,6 +59,7 @@ public static class OptionExtensions
     public static T ValueOrThrow<T>(this Option<T> option, Func<Exception> exception) =>
         option.TryGet(out var value) ? value : throw exception();
 
+    /// <summary>None gives a failed result with an InvalidOperationException.</summary>
     public static Result<T> ToResult<T>(this Option<T> option) =>
         option.TryGet(out var value)
             ? Result<T>.Success(value)
@@ -72,12 +68,8 @@ public static class OptionExtensions
     public static Result<T> ToResult<T>(this Option<T> option, Func<Exception> exception) =>
         option.TryGet(out var value) ? Result<T>.Success(value) : Result<T>.Failure(exception());
 
-    public static async Task<Option<T>> If<T>(this Option<T> option, Func<T, bool> predicate, Func<T, Task> action)
-    {
-        if (option.TryGet(out var value) && predicate(value)) await action(value).ConfigureAwait(false);
-        return option;
-    }
-
+    /// <summary>Awaits <paramref name="then"/> or <paramref name="else"/> on the value, as the predicate
+    /// says; None runs neither. Gives the same option.</summary>
     public static async Task<Option<T>> IfElse<T>(this Option<T> option, Func<T, bool> predicate,
         Func<T, Task> then, Func<T, Task> @else)
     {
@@ -86,18 +78,12 @@ public static class OptionExtensions
         return option;
     }
 
-    /// <summary>Runs <paramref name="action"/> whether the option is Some or None.</summary>
-    public static Task MatchAll<T>(this Option<T> option, Func<Task> action) => action();
-
+    /// <summary>Drops the option: a completed task.</summary>
     public static Task Ignore<T>(this Option<T> option) => Task.CompletedTask;
-
-    public static Option<R> Select<T, R>(this Option<T> option, Func<T, R> map) => option.Map(map);
-
-    public static Option<R> SelectMany<T, U, R>(this Option<T> option, Func<T, Option<U>> bind, Func<T, U, R> project) =>
-        option.Bind(t => bind(t).Map(u => project(t, u)));
 
     // ---- the async pipeline: Task<Option<T>> ----
 
+    /// <summary>Awaits the task; a null result is None.</summary>
     public static async Task<Option<T>> AsOption<T>(this Task<T> task) => Option<T>.Of(await task.ConfigureAwait(false));
 
     public static async Task<Option<R>> Map<T, R>(this Task<Option<T>> task, Func<T, R> map) =>
@@ -105,12 +91,6 @@ public static class OptionExtensions
 
     public static async Task<Option<R>> Map<T, R>(this Task<Option<T>> task, Func<T, Task<R>> map) =>
         await (await task.ConfigureAwait(false)).Map(map).ConfigureAwait(false);
-
-    public static async Task<Option<R>> Bind<T, R>(this Task<Option<T>> task, Func<T, Option<R>> bind) =>
-        (await task.ConfigureAwait(false)).Bind(bind);
-
-    public static async Task<Option<R>> Bind<T, R>(this Task<Option<T>> task, Func<T, Task<Option<R>>> bind) =>
-        await (await task.ConfigureAwait(false)).Bind(bind).ConfigureAwait(false);
 
     public static async Task<Option<T>> Tap<T>(this Task<Option<T>> task, Action<T> action) =>
         (await task.ConfigureAwait(false)).Tap(action);
@@ -124,22 +104,16 @@ public static class OptionExtensions
     public static async Task<Option<R>> Select<T, R>(this Task<Option<T>> task, Func<T, R> map) =>
         (await task.ConfigureAwait(false)).Map(map);
 
-    public static async Task<Option<T>> IfNone<T>(this Task<Option<T>> task, Func<Task> action) =>
-        await (await task.ConfigureAwait(false)).IfNone(action).ConfigureAwait(false);
-
-    public static async Task<Option<T>> IfNone<T>(this Task<Option<T>> task, Action action) =>
-        (await task.ConfigureAwait(false)).IfNone(action);
-
-    public static async Task<Option<T>> OrElse<T>(this Task<Option<T>> task, Func<Option<T>> other) =>
-        (await task.ConfigureAwait(false)).OrElse(other);
+    /// <summary>Awaits <paramref name="action"/> when the option is None; gives the same option.</summary>
+    public static async Task<Option<T>> IfNone<T>(this Task<Option<T>> task, Func<Task> action)
+    {
+        var option = await task.ConfigureAwait(false);
+        if (option.IsNone) await action().ConfigureAwait(false);
+        return option;
+    }
 
     public static async Task<T> GetOrElse<T>(this Task<Option<T>> task, Func<T> other) =>
         (await task.ConfigureAwait(false)).GetOrElse(other);
-
-    public static async Task<T> Unwrap<T>(this Task<Option<T>> task) => (await task.ConfigureAwait(false)).Unwrap();
-
-    public static async Task<Result<T>> ToResult<T>(this Task<Option<T>> task) =>
-        (await task.ConfigureAwait(false)).ToResult();
 
     public static async Task<Result<T>> ToResult<T>(this Task<Option<T>> task, Func<Exception> exception) =>
         (await task.ConfigureAwait(false)).ToResult(exception);
@@ -147,13 +121,20 @@ public static class OptionExtensions
     public static async Task<R> Match<T, R>(this Task<Option<T>> task, Func<T, R> Some, Func<R> None) =>
         (await task.ConfigureAwait(false)).Match(Some, None);
 
-    public static async Task<Option<T>> If<T>(this Task<Option<T>> task, Func<T, bool> predicate, Func<T, Task> action) =>
-        await (await task.ConfigureAwait(false)).If(predicate, action).ConfigureAwait(false);
+    /// <summary>Awaits <paramref name="action"/> on the value when it satisfies <paramref name="predicate"/>;
+    /// gives the same option.</summary>
+    public static async Task<Option<T>> If<T>(this Task<Option<T>> task, Func<T, bool> predicate, Func<T, Task> action)
+    {
+        var option = await task.ConfigureAwait(false);
+        if (option.TryGet(out var value) && predicate(value)) await action(value).ConfigureAwait(false);
+        return option;
+    }
 
     public static async Task<Option<T>> IfElse<T>(this Task<Option<T>> task, Func<T, bool> predicate,
         Func<T, Task> then, Func<T, Task> @else) =>
         await (await task.ConfigureAwait(false)).IfElse(predicate, then, @else).ConfigureAwait(false);
 
+    /// <summary>Runs <paramref name="action"/> once the task has completed, whether its option is Some or None.</summary>
     public static async Task MatchAll<T>(this Task<Option<T>> task, Func<Task> action)
     {
         await task.ConfigureAwait(false);

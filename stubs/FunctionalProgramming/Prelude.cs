@@ -18,8 +18,6 @@ public static class Prelude
 
     public static Func<T, R> Fun<T, R>(Func<T, R> function) => function;
 
-    public static Func<T1, T2, R> Fun<T1, T2, R>(Func<T1, T2, R> function) => function;
-
     public static Result<T> TryCatch<T>(Func<T> function)
     {
         try

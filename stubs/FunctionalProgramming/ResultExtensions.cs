@@ -7,10 +7,6 @@ public static class ResultExtensions
     public static Result<R> Map<T, R>(this Result<T> result, Func<T, R> map) =>
         result.Match(value => Result<R>.Success(map(value)), Result<R>.Failure);
 
-    public static Task<Result<R>> Map<T, R>(this Result<T> result, Func<T, Task<R>> map) =>
-        result.Match(async value => Result<R>.Success(await map(value).ConfigureAwait(false)),
-            error => Task.FromResult(Result<R>.Failure(error)));
-
     public static Result<R> Bind<T, R>(this Result<T> result, Func<T, Result<R>> bind) =>
         result.Match(bind, Result<R>.Failure);
 
@@ -19,7 +15,7 @@ public static class ResultExtensions
 
     public static Result<T> Tap<T>(this Result<T> result, Action<T> action)
     {
-        result.Match(value => { action(value); return Unit.Default; }, _ => Unit.Default);
+        if (result.IsSuccess) result.Match(value => { action(value); return Unit.Default; }, _ => Unit.Default);
         return result;
     }
 
@@ -29,27 +25,11 @@ public static class ResultExtensions
         return result;
     }
 
-    public static Result<T> TapError<T>(this Result<T> result, Action<Exception> action)
-    {
-        result.Match(_ => Unit.Default, error => { action(error); return Unit.Default; });
-        return result;
-    }
-
-    public static async Task<Result<T>> TapError<T>(this Result<T> result, Func<Exception, Task> action)
-    {
-        if (result.IsFailure) await result.Match(_ => Task.CompletedTask, action).ConfigureAwait(false);
-        return result;
-    }
-
-    public static Result<T> OnFailure<T>(this Result<T> result, Action<Exception> action) => result.TapError(action);
-
     /// <summary>Hands a failure to <paramref name="onError"/>; a success ends here.</summary>
-    public static Unit MatchError<T>(this Result<T> result, Action<Exception> onError)
-    {
-        result.TapError(onError);
-        return Unit.Default;
-    }
+    public static Unit MatchError<T>(this Result<T> result, Action<Exception> onError) =>
+        result.Match(_ => Unit.Default, error => { onError(error); return Unit.Default; });
 
+    /// <summary>All the values, or the first failure.</summary>
     public static Result<IEnumerable<T>> Sequence<T>(this IEnumerable<Result<T>> results)
     {
         var values = new List<T>();
@@ -73,7 +53,7 @@ public static class ResultExtensions
     // ---- the async pipeline: Task<Result<T>> ----
 
     /// <summary>Awaits the task; a fault becomes a failed result.</summary>
-    internal static async Task<Result<T>> Settle<T>(this Task<Result<T>> task)
+    private static async Task<Result<T>> Settle<T>(this Task<Result<T>> task)
     {
         try
         {
@@ -88,14 +68,8 @@ public static class ResultExtensions
     public static async Task<Result<R>> Map<T, R>(this Task<Result<T>> task, Func<T, R> map) =>
         (await task.Settle().ConfigureAwait(false)).Map(map);
 
-    public static async Task<Result<R>> Map<T, R>(this Task<Result<T>> task, Func<T, Task<R>> map) =>
-        await (await task.Settle().ConfigureAwait(false)).Map(map).ConfigureAwait(false);
-
     public static async Task<Result<R>> Bind<T, R>(this Task<Result<T>> task, Func<T, Result<R>> bind) =>
         (await task.Settle().ConfigureAwait(false)).Bind(bind);
-
-    public static async Task<Result<R>> Bind<T, R>(this Task<Result<T>> task, Func<T, Task<Result<R>>> bind) =>
-        await (await task.Settle().ConfigureAwait(false)).Bind(bind).ConfigureAwait(false);
 
     public static async Task<Result<R>> Select<T, R>(this Task<Result<T>> task, Func<T, R> map) =>
         (await task.Settle().ConfigureAwait(false)).Map(map);
@@ -104,18 +78,8 @@ public static class ResultExtensions
         Func<T, U, R> project) =>
         (await task.Settle().ConfigureAwait(false)).SelectMany(bind, project);
 
-    public static async Task<Result<R>> SelectMany<T, U, R>(this Task<Result<T>> task, Func<T, Task<Result<U>>> bind,
-        Func<T, U, R> project) =>
-        await (await task.Settle().ConfigureAwait(false)).SelectMany(bind, project).ConfigureAwait(false);
-
-    public static async Task<Result<T>> Tap<T>(this Task<Result<T>> task, Action<T> action) =>
-        (await task.Settle().ConfigureAwait(false)).Tap(action);
-
     public static async Task<Result<T>> Tap<T>(this Task<Result<T>> task, Func<T, Task> action) =>
         await (await task.Settle().ConfigureAwait(false)).Tap(action).ConfigureAwait(false);
-
-    public static async Task<Result<T>> TapError<T>(this Task<Result<T>> task, Func<Exception, Task> action) =>
-        await (await task.Settle().ConfigureAwait(false)).TapError(action).ConfigureAwait(false);
 
     /// <summary>Runs <paramref name="action"/> after a success or a failure, then gives the result on.</summary>
     public static async Task<Result<T>> Finally<T>(this Task<Result<T>> task, Func<Task> action)
@@ -137,5 +101,6 @@ public static class ResultExtensions
     public static async Task<R> Match<T, R>(this Task<Result<T>> task, Func<T, R> success, Func<Exception, R> failure) =>
         (await task.Settle().ConfigureAwait(false)).Match(success, failure);
 
+    /// <summary>Hands a failure (a faulted task too) to <paramref name="onError"/>.</summary>
     public static Task OnFailure<T>(this Task<Result<T>> task, Func<Exception, Task> onError) => task.MatchError(onError);
 }

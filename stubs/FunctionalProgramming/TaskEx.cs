@@ -1,6 +1,6 @@
 // Stands in for the maker's FunctionalProgramming library (not available): the Task pipeline. Each step
-// awaits the one before it; a fault skips the later steps and reaches the caller, except the error
-// sinks ForwardExceptions and TapError.
+// awaits the one before it; a fault skips the later steps and reaches the caller, or the error sink
+// ForwardExceptions.
 namespace FunctionalProgramming;
 
 public static class TaskEx
@@ -58,12 +58,6 @@ public static class TaskEx
         return value;
     }
 
-    public static async Task Tap(this Task task, Func<Task> action)
-    {
-        await task.ConfigureAwait(false);
-        await action().ConfigureAwait(false);
-    }
-
     public static async Task<(T1, T2)> Append<T1, T2>(this Task<T1> task, Task<T2> other)
     {
         var first = await task.ConfigureAwait(false);
@@ -84,9 +78,4 @@ public static class TaskEx
             await handler(error).ConfigureAwait(false);
         }
     }
-
-    public static Task TapError(this Task task, Func<Exception, Task> handler) => task.ForwardExceptions(handler);
-
-    /// <summary>Runs <paramref name="next"/> once <paramref name="first"/> has completed.</summary>
-    public static Task SelectMany(this Task first, Func<Task> next) => first.Then(next);
 }

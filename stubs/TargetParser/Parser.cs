@@ -12,7 +12,7 @@
  *     </Components>
  *     <VisualConnectors>
  *       <DeviceConnector connector="…"/> <PouConnector connector="…"/> <TaskManagerConnector connector="…"/>
- *       <CommunicationConnector connector="…"/> <ConnectorGroup id="…" connectors="c1 c2"/>
+ *       <CommunicationConnector connector="…" coreFile="…"/> <ConnectorGroup id="…" connectors="c1 c2"/>
  *     </VisualConnectors>
  *     <Modifications>
  *       <Modification id="…" displayName="…" description="…">
@@ -25,9 +25,9 @@
  *   </Target>
  *
  * Lists are separated by white space. allowEmpty is true and default, description, displayName,
- * groups and editor are empty where not given; maxCount and ioStrategy are optional. An element
- * the format does not know, or a required attribute that is missing, makes the description
- * invalid (InvalidDataException).
+ * groups and editor are empty where not given; maxCount, ioStrategy and coreFile are optional. An
+ * element the format does not know, or a required attribute that is missing, makes the
+ * description invalid (InvalidDataException).
  */
 using System.Xml.Linq;
 
@@ -87,13 +87,14 @@ public sealed class Parser : ITargetParser
             "DeviceConnector" => Single(VisualConnectorKind.Device, connector),
             "PouConnector" => Single(VisualConnectorKind.Pou, connector),
             "TaskManagerConnector" => Single(VisualConnectorKind.TaskManager, connector),
-            "CommunicationConnector" => Single(VisualConnectorKind.Communication, connector),
-            "ConnectorGroup" => new VisualConnectorDescription(VisualConnectorKind.Group, Required(connector, "id"), List(connector, "connectors")),
+            "CommunicationConnector" => new VisualConnectorDescription(VisualConnectorKind.Communication, null, [Required(connector, "connector")],
+                (string?)connector.Attribute("coreFile")),
+            "ConnectorGroup" => new VisualConnectorDescription(VisualConnectorKind.Group, Required(connector, "id"), List(connector, "connectors"), null),
             _ => throw Unknown(connector)
         };
 
     private static VisualConnectorDescription Single(VisualConnectorKind kind, XElement connector) =>
-        new(kind, null, [Required(connector, "connector")]);
+        new(kind, null, [Required(connector, "connector")], null);
 
     private static ModificationDescription ParseModification(XElement modification) =>
         new(Required(Expect(modification, "Modification"), "id"),

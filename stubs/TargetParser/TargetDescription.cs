@@ -108,12 +108,15 @@ public enum VisualConnectorKind
 /// <summary>
 /// Where the project tree shows a part of the device. <see cref="GroupId"/> is set for a
 /// <see cref="VisualConnectorKind.Group"/> only; the other kinds name one connector.
+/// <see cref="CoreFile"/> is the communications core source file a
+/// <see cref="VisualConnectorKind.Communication"/> may name, relative to the project folder.
 /// </summary>
-public sealed class VisualConnectorDescription(VisualConnectorKind kind, string? groupId, IReadOnlyList<string> connectorIds)
+public sealed class VisualConnectorDescription(VisualConnectorKind kind, string? groupId, IReadOnlyList<string> connectorIds, string? coreFile)
 {
     public VisualConnectorKind Kind { get; } = kind;
     public string? GroupId { get; } = groupId;
     public IReadOnlyList<string> ConnectorIds { get; } = connectorIds;
+    public string? CoreFile { get; } = coreFile;
 }
 
 /// <summary>

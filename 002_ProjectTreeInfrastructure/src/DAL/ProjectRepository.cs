@@ -45,11 +45,13 @@ internal sealed class ProjectRepository : BaseRepositoryAgent<Project>
     /// </summary>
     private Task Handle(CreateProject command) =>
         Change(
-            () => Task.CompletedTask
-                .Then(() => _project = command.Project)
-                .Then(() => command.Handler.AsOption().Match(
+            () =>
+            {
+                _project = command.Project;
+                return command.Handler.AsOption().Match(
                     handler => handler.Handle([Created(command.Project), .. command.Project.TakeRecordedEvents()]),
-                    () => Discard(command.Project))),
+                    () => Discard(command.Project));
+            },
             command.OnSuccess,
             command.OnFailure);
 
@@ -73,10 +75,11 @@ internal sealed class ProjectRepository : BaseRepositoryAgent<Project>
             .Map(project => project.CreateSnapshot())
             .Match(command.Serialize, () => throw new InvalidOperationException("There is no project to serialize."));
 
-    private Task Handle(ResetRepository command) =>
-        Task.CompletedTask
-            .Then(() => _project = None)
-            .Then(() => command.OnExecuted(Ok(Unit.Default)));
+    private Task Handle(ResetRepository command)
+    {
+        _project = None;
+        return command.OnExecuted(Ok(Unit.Default));
+    }
 
     /// <summary>
     /// Runs the change against a snapshot of the project taken first. A failure is logged, the
@@ -89,13 +92,21 @@ internal sealed class ProjectRepository : BaseRepositoryAgent<Project>
             .Then(result => result.Match(
                 _ => onSuccess(Unit.Default),
                 error => _logAgent.Send(new LogMessage($"{nameof(ProjectRepository)}: the change was not made", error))
-                    .Then(() => _project = before.Map(snapshot => new Project(snapshot)))
+                    .Then(() => Restore(before))
                     .Then(onFailure)));
+    }
+
+    private void Restore(Option<ProjectSnapshot> snapshot)
+    {
+        _project = snapshot.Map(before => new Project(before));
     }
 
     private static ProjectCreated Created(Project project) =>
         new(project.UniqueId, project.MetaData.FileName, project.MetaData.DeviceTargetUIds.FirstOrDefault());
 
-    private static Task Discard(Project project) =>
-        Task.CompletedTask.Then(() => project.TakeRecordedEvents());
+    private static Task Discard(Project project)
+    {
+        project.TakeRecordedEvents();
+        return Task.CompletedTask;
+    }
 }

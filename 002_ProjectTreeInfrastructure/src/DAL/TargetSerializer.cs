@@ -125,7 +125,7 @@ internal sealed class TargetSerializer : BaseAgent
             VisualConnectorKind.Device => new DeviceVisualConnector(connector.ConnectorIds.Single()),
             VisualConnectorKind.Pou => new PouVisualConnector(connector.ConnectorIds.Single()),
             VisualConnectorKind.TaskManager => new TaskManagerVisualConnector(connector.ConnectorIds.Single()),
-            VisualConnectorKind.Communication => new CommunicationVisualConnector(connector.ConnectorIds.Single()),
+            VisualConnectorKind.Communication => new CommunicationVisualConnector(connector.ConnectorIds.Single(), connector.CoreFile),
             VisualConnectorKind.Group => new VisualConnector(connector.GroupId ?? throw new InvalidDataException(), connector.ConnectorIds),
             _ => throw new NotSupportedException()
         };

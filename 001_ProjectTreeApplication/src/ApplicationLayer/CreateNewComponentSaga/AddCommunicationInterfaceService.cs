@@ -1,9 +1,10 @@
 /*
  * Adds a communication interface to the project in two coordinated parts: a domain command that
- * updates and saves the project, and a plugin-side add-child command. Each public method starts
- * the project update first and then hands that task to SendAddChildCommand through a callback. The
- * update finds the target component in the project's device target, executes the matching domain
- * command and serializes a snapshot. A domain-event handler registered with the update reacts to
+ * updates and saves the project, and a plugin-side add-child command. Each public method hands
+ * the project update to SendAddChildCommand as a callback, which starts it only once the plugin has
+ * taken the interface, so a refusal leaves the project unchanged. The update finds the target
+ * component in the project's device target, executes the matching domain command and serializes a
+ * snapshot. A domain-event handler registered with the update reacts to
  * the resulting Added event by publishing ComponentAddedEvent and opening the editor. Reply
  * channels created through the return address discard their results.
  */
@@ -77,20 +78,20 @@ internal sealed partial class AddCommunicationInterfaceService : IAddCommunicati
     public Task AddTcpServer(Guid componentUId, ImmutableArray<string> fileNames,
         string targetComponentId, string instanceName, Guid parentComponentUId, Guid deviceComponentUId, Urn pluginUrn)
     {
-        // The project update begins here, before SendAddChildCommand runs. Its task is passed in
-        // through a callback that ignores its argument and returns that task.
-        return Some(AddTcpServerToProject(componentUId, fileNames, targetComponentId, instanceName, parentComponentUId, deviceComponentUId, pluginUrn))
-            .Tap(handler => SendAddChildCommand(new TcpServerComponent(componentUId), componentUId, parentComponentUId, pluginUrn, _ => handler))
+        // The project update is passed in through a callback that ignores its argument, so it
+        // begins only after the plugin has taken the interface.
+        return Some(() => AddTcpServerToProject(componentUId, fileNames, targetComponentId, instanceName, parentComponentUId, deviceComponentUId, pluginUrn))
+            .Tap(handler => SendAddChildCommand(new TcpServerComponent(componentUId), componentUId, parentComponentUId, pluginUrn, _ => handler()))
             .Ignore();
     }
 
     public Task AddUartInterface(Guid componentUId, ImmutableArray<string> fileNames,
         string targetComponentId, string instanceName, Guid parentComponentUId, Guid deviceComponentUId, Urn pluginUrn)
     {
-        // Same ordering as AddTcpServer: the project update task exists before the plugin-side
-        // UartComponent is sent.
-        return Some(AddUartInterfaceToProject(componentUId, fileNames, targetComponentId, instanceName, parentComponentUId, deviceComponentUId, pluginUrn))
-            .Tap(handler => SendAddChildCommand(new UartComponent(componentUId), componentUId, parentComponentUId, pluginUrn, _ => handler))
+        // Same ordering as AddTcpServer: the project update begins after the plugin-side
+        // UartComponent has been taken.
+        return Some(() => AddUartInterfaceToProject(componentUId, fileNames, targetComponentId, instanceName, parentComponentUId, deviceComponentUId, pluginUrn))
+            .Tap(handler => SendAddChildCommand(new UartComponent(componentUId), componentUId, parentComponentUId, pluginUrn, _ => handler()))
             .Ignore();
     }
 
@@ -100,10 +101,10 @@ internal sealed partial class AddCommunicationInterfaceService : IAddCommunicati
     {
         // Same flow as AddTcpServer, but the plugin-side component is the Modbus master serial
         // UartComponent, and the target connection groups go into the domain command.
-        return Some(AddSerialUartInterfaceToProject(componentUId, fileNames, targetComponentId, instanceName,
+        return Some(() => AddSerialUartInterfaceToProject(componentUId, fileNames, targetComponentId, instanceName,
                 parentComponentUId, deviceComponentUId, pluginUrn, targetConnectionGroups))
             .Tap(handler => SendAddChildCommand(new PluginsBridge.Messages.ModbusMaster.Serial.UartComponent(componentUId), componentUId, parentComponentUId,
-                pluginUrn, _ => handler))
+                pluginUrn, _ => handler()))
             .Ignore();
     }
 
