@@ -46,12 +46,16 @@ internal sealed class SaveProjectService : Orchestrator
     private Task SerializeProjectFile()
     {
         // Serialization runs inside the repository's snapshot callback. If the serializer fails,
-        // the saga fails before the saved event is ever published.
-        return _projectRepository.Send(new SerializeProject(
-            snapshot => _serializer.Send(new Serialize(
-                snapshot,
-                _ => ContinueSaga(),
-                SagaFailure))));
+        // the saga fails before the saved event is ever published; with no project (e.g. after a
+        // reset) the repository has no snapshot to hand on, and the saga fails at once.
+        return _projectRepository.Ask<Project>(LoadSingleProject.Instance)
+            .Then(project => project is null
+                ? SagaFailure()
+                : _projectRepository.Send(new SerializeProject(
+                    snapshot => _serializer.Send(new Serialize(
+                        snapshot,
+                        _ => ContinueSaga(),
+                        SagaFailure)))));
     }
 
     private Task NotifyAboutProjectSavedEvent()
