@@ -10,7 +10,9 @@
  * PouComponentAddedEvent, ComponentAddedEvent, ...); the host chooses new UIds, and a line may give
  * them. Settings: --projects <folder> (PROJECTTREE_PROJECTS; project files are relative to it),
  * --device <folder> (PROJECTTREE_DEVICE; what is written to the device), --ide-version <version>,
- * --timeout <seconds>, --verbose (the stand-ins' log on standard error).
+ * --timeout <seconds>, --verbose (the stand-ins' log on standard error), --debug (the module keeps
+ * the build folder: it reads the host's command line from Avalonia's desktop lifetime, which the
+ * example sets up with its arguments, without a window).
  */
 using System.Collections;
 using System.Reflection;
@@ -27,8 +29,8 @@ using UniformResourceName;
 var options = new Dictionary<string, string>();
 string? script = null;
 for (var i = 0; i < args.Length; i++)
-    if (args[i] == "--verbose")
-        options["verbose"] = "yes";
+    if (args[i] is "--verbose" or "--debug")
+        options[args[i][2..]] = "yes";
     else if (args[i].StartsWith("--") && i + 1 < args.Length)
         options[args[i][2..]] = args[++i];
     else
@@ -38,6 +40,10 @@ string Setting(string name, string variable, string fallback) =>
 
 var projects = Path.GetFullPath(Setting("projects", "PROJECTTREE_PROJECTS", "projects"));
 var ideVersion = Version.Parse(Setting("ide-version", "PROJECTTREE_IDE_VERSION", "1.0"));
+Avalonia.AppBuilder.Configure<Avalonia.Application>()
+    .UseStandardRuntimePlatformSubsystem().UseWindowingSubsystem(() => { }, "none").UseRenderingSubsystem(() => { }, "none")
+    .SetupWithLifetime(new Avalonia.Controls.ApplicationLifetimes.ClassicDesktopStyleApplicationLifetime { Args = args });
+SynchronizationContext.SetSynchronizationContext(null); // no UI loop runs Avalonia's context
 var host = new ModuleHost(Path.GetFullPath(Setting("device", "PROJECTTREE_DEVICE", "device")), options.ContainsKey("verbose") ? Console.Error : null)
 {
     Timeout = TimeSpan.FromSeconds(double.Parse(Setting("timeout", "PROJECTTREE_TIMEOUT", "30"))),

@@ -81,10 +81,13 @@ public static class Translator
 
     /// <summary>
     /// The changed component is converted by the matching To overload, and the result is wrapped in
-    /// the event.
+    /// the event. A configurator device, which the message contract has no component for, is
+    /// reported by its new name, id and URN.
     /// </summary>
     internal static ProjectTree.Messages.Events.ComponentNameChangedEvent To(this ComponentRenamed @event)
-        => new ProjectTree.Messages.Events.ComponentNameChangedEvent(To(@event.ChangedComponent));
+        => @event.ChangedComponent is ConfiguratorDeviceComponentSnapshot device
+            ? new ProjectTree.Messages.Events.ComponentNameChangedEvent(device.FileNames.ComponentName, device.UniqueId, device.Urn)
+            : new ProjectTree.Messages.Events.ComponentNameChangedEvent(To(@event.ChangedComponent));
 
     /// <summary>
     /// Chooses the expansion by connector kind. A fixed connector yields exactly one component,

@@ -95,13 +95,13 @@ public sealed class Configurator : StandInEndPoint
     }
 
     /// <summary>
-    /// Creates the device's file and answers with it; a refused device gets its file name but no
-    /// file, as when the configurator could not write it.
+    /// Creates the device's file and answers with it; a refused device is not made, so its answer
+    /// names no file.
     /// </summary>
     private Task Handle(AddNewDeviceCommand c)
     {
         var file = Path.Combine(c.Path, "Devices", c.DeviceName + Extension);
-        Answer(c, $"new device \"{c.DeviceName}\" {c.CorrelationId}", false, () =>
+        var made = Answer(c, $"new device \"{c.DeviceName}\" {c.CorrelationId}", false, () =>
         {
             ComponentFile.Write(file,
             [
@@ -113,7 +113,7 @@ public sealed class Configurator : StandInEndPoint
             _devices[c.CorrelationId] = new Device(c.DeviceName, c.DeviceName, file);
             return Done(true, file);
         });
-        return c.Header.ResultChannel.Send(new AddNewDeviceResult(c.CorrelationId, [file], DeviceUrn));
+        return c.Header.ResultChannel.Send(new AddNewDeviceResult(c.CorrelationId, made ? [file] : [], DeviceUrn));
     }
 
     private Outcome<RemoveDeviceResult> Remove(Guid deviceUId)

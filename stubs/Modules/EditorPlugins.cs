@@ -139,21 +139,27 @@ public sealed class EditorPlugins : StandInEndPoint
         }
     }
 
-    /// <summary>The user moves the program link at <paramref name="oldOrder"/> to <paramref name="newOrder"/>; a link there takes the old place.</summary>
-    public Task PublishProgramLinkOrderChanged(Guid taskUId, int oldOrder, int newOrder)
+    /// <summary>
+    /// The user moves the program link at <paramref name="oldOrder"/> to <paramref name="newOrder"/>;
+    /// a link there takes the old place. Each link that moves gets its own event.
+    /// </summary>
+    public async Task PublishProgramLinkOrderChanged(Guid taskUId, int oldOrder, int newOrder)
     {
+        List<(ProgramLink Link, int Order)> moves;
+        string taskName;
         lock (Gate)
         {
             var task = FindTask(taskUId);
             var links = ReadLinks(task);
-            var moved = FindLink(task, links, oldOrder);
-            WriteLinks(task, links.Select(link =>
-                link == moved ? new ProgramLink(link.ProgramName, newOrder)
-                : link.Order == newOrder ? new ProgramLink(link.ProgramName, oldOrder)
-                : link));
-            return Publish(new ProgramLinkOrderChangedEvent(taskUId, moved.ProgramName, oldOrder, newOrder),
-                $"{moved.ProgramName} moved from {oldOrder} to {newOrder} in {task.Name}");
+            moves = [(FindLink(task, links, oldOrder), newOrder), .. links.Where(link => link.Order == newOrder && newOrder != oldOrder).Select(link => (link, oldOrder))];
+            WriteLinks(task, links.Select(link => moves.FirstOrDefault(move => move.Link == link) is ({ } moved, var order)
+                ? new ProgramLink(moved.ProgramName, order) : link));
+            taskName = task.Name;
         }
+
+        foreach (var (link, order) in moves)
+            await Publish(new ProgramLinkOrderChangedEvent(taskUId, link.ProgramName, link.Order, order),
+                $"{link.ProgramName} moved from {link.Order} to {order} in {taskName}");
     }
 
     /// <summary>The task editor finds the program of the link at <paramref name="order"/> again.</summary>

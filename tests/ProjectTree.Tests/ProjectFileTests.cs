@@ -41,7 +41,9 @@ public sealed class ProjectFileTests
         Assert.False((await _host.Ask<ResetResult>(h => new ResetCommand(h)))?.IsFailure);
         var from = _host.Events.Received.Count;
         Assert.False((await _host.Ask<OpenProjectFromFileResult>(h => new OpenProjectFromFileCommand(h, _file, IdeVersion)))?.IsFailure);
-        await _host.Events.WaitFor<ProjectSavedEvent>(Timeout, from);
+        // The adds' saves may announce themselves late: the open's own save comes after the project it announces.
+        var opened = await _host.Events.WaitFor<ProjectCreatedEvent>(Timeout, from);
+        await _host.Events.WaitFor<ProjectSavedEvent>(Timeout, _host.Events.Received.ToList().IndexOf(opened));
         var announced = _host.Events.Received.Skip(from).ToList();
         Assert.Equal(device.Name, Assert.Single(announced.OfType<DeviceAddedEvent>()).Name);
         Assert.Single(announced.OfType<PouAddedEvent>());

@@ -143,15 +143,13 @@ internal sealed partial class RemoveComponentService : Orchestrator
     private Task RemovePouComponentFromProject()
     {
         // The update callback throws InvalidOperationException when the repository holds no
-        // project. TryCatch turns that exception, or any exception from the domain command, into
-        // SagaFailure with its message. After a successful update, ComponentRemovedEvent is
-        // published before the saga continues. Failures reported by the repository go straight to
-        // SagaFailure.
+        // project. That exception, or any exception from the domain command, fails the update: the
+        // repository restores the project and calls SagaFailure. After a successful update,
+        // ComponentRemovedEvent is published before the saga continues.
         return _projectRepository.Send(new UpdateProject(
-            opt => Prelude.TryCatch(() => Task.CompletedTask
-                    .Then<Option<Project>>(opt.ThrowIfNone<InvalidOperationException>)
-                    .Tap(project => { project.Execute(new RemovePouComponent(_componentUId.Unwrap(), _deviceComponentUId.Unwrap())); }))
-                .MatchError(exception => SagaFailure(exception.Message)),
+            opt => Task.CompletedTask
+                .Then<Option<Project>>(opt.ThrowIfNone<InvalidOperationException>)
+                .Tap(project => { project.Execute(new RemovePouComponent(_componentUId.Unwrap(), _deviceComponentUId.Unwrap())); }),
             _ => _messageBus.Send(new ComponentRemovedEvent(_componentUId.Unwrap())).Then(ContinueSaga),
             SagaFailure));
     }
@@ -162,10 +160,9 @@ internal sealed partial class RemoveComponentService : Orchestrator
         // ProgramUnlinkedFromAllTasks raised while the task is removed is therefore published as a
         // ProgramStateChangedEvent.
         return _projectRepository.Send(new UpdateProject(
-            opt => Prelude.TryCatch(() => Task.CompletedTask
-                    .Then<Option<Project>>(opt.ThrowIfNone<InvalidOperationException>)
-                    .Tap(project => { project.Execute(new RemoveTaskComponent(_componentUId.Unwrap(), _deviceComponentUId.Unwrap())); }))
-                .MatchError(exception => SagaFailure(exception.Message)),
+            opt => Task.CompletedTask
+                .Then<Option<Project>>(opt.ThrowIfNone<InvalidOperationException>)
+                .Tap(project => { project.Execute(new RemoveTaskComponent(_componentUId.Unwrap(), _deviceComponentUId.Unwrap())); }),
             _ => _messageBus.Send(new ComponentRemovedEvent(_componentUId.Unwrap())).Then(ContinueSaga),
             SagaFailure,
             _domainHandlers.RegisterTransactionalHandler<ProgramUnlinkedFromAllTasks>(Handle())));
@@ -176,10 +173,9 @@ internal sealed partial class RemoveComponentService : Orchestrator
         // Only the component id is used here, because removing a configurator device needs no
         // device id.
         return _projectRepository.Send(new UpdateProject(
-            opt => Prelude.TryCatch(() => Task.CompletedTask
-                    .Then<Option<Project>>(opt.ThrowIfNone<InvalidOperationException>)
-                    .Tap(project => { project.Execute(new RemoveConfiguratorDevice(_componentUId.Unwrap())); }))
-                .MatchError(exception => SagaFailure(exception.Message)),
+            opt => Task.CompletedTask
+                .Then<Option<Project>>(opt.ThrowIfNone<InvalidOperationException>)
+                .Tap(project => { project.Execute(new RemoveConfiguratorDevice(_componentUId.Unwrap())); }),
             _ => _messageBus.Send(new ComponentRemovedEvent(_componentUId.Unwrap())).Then(ContinueSaga),
             SagaFailure));
     }

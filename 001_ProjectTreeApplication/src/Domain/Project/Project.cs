@@ -231,13 +231,13 @@ namespace ProjectTree.Application.Domain.Project
         }
 
         /// <summary>
-        /// A missing component throws InvalidOperationException. A component that isn't
-        /// ISavableComponent throws NotImplementedException, with a message naming its type and the
-        /// interface.
+        /// Configurators are tried first, then the device tree. A missing component throws
+        /// InvalidOperationException. A component that isn't ISavableComponent throws
+        /// NotImplementedException, with a message naming its type and the interface.
         /// </summary>
         internal ComponentFileNames FindComponentFileNamesBy(Guid componentUId)
         {
-            var component = GetComponentByUId(componentUId);
+            var component = FindConfiguratorDeviceOrComponentBy(componentUId);
 
             return component.ThrowIfNone<InvalidOperationException>()
                             .Bind(component => (component as ISavableComponent).AsOption().ThrowIfNone<NotImplementedException>(() => new NotImplementedException(string.Format(Resources.NotImplementedInterface, component.GetType(), nameof(ISavableComponent)))))
@@ -246,16 +246,20 @@ namespace ProjectTree.Application.Domain.Project
         }
 
         /// <summary>
-        /// Looks only in the device tree. A configurator's id throws InvalidOperationException
-        /// here, just like an unknown id.
+        /// Configurators are tried first, then the device tree, like ChangeComponentInstanceName
+        /// does. An unknown id throws InvalidOperationException.
         /// </summary>
         internal string FindComponentInstanceNameBy(Guid componentUId)
         {
-            return GetComponentByUId(componentUId)
+            return FindConfiguratorDeviceOrComponentBy(componentUId)
                 .ThrowIfNone<InvalidOperationException>()
                 .Map(component => component.InstanceName)
                 .Unwrap();
         }
+
+        private Option<NewProjectComponent> FindConfiguratorDeviceOrComponentBy(Guid componentUId) =>
+            _configuratorDevices.SingleOrDefault(d => d.UniqueId == componentUId).AsOption<NewProjectComponent>()
+                .OrElse(() => GetComponentByUId(componentUId));
 
         /// <summary>
         /// Each command type is tied to the Handle overload with that parameter type, and the
