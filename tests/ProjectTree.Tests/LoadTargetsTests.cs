@@ -13,15 +13,14 @@ public sealed class LoadTargetsTests
     [Fact]
     public async Task Loading_targets_announces_the_shipped_target()
     {
-        var host = new ModuleHost();
+        var project = new TestProject("p");
 
-        await host.Broker.Send(new LoadTargetsCommand());
+        var loaded = await project.LoadTargets();
 
-        var loaded = await host.Events.WaitFor<TargetsLoadedEvent>(TimeSpan.FromSeconds(20));
         var target = Assert.Single(loaded.Targets, t => t.UniqueId == "basic_controller");
         Assert.Equal("Basic controller", target.DisplayName);
         Assert.NotEmpty(target.Modifications);
-        Assert.Empty(host.Errors.Errors);
+        Assert.Empty(project.Host.Errors.Errors);
     }
 }
 

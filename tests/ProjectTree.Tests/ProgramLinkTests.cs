@@ -10,7 +10,6 @@
  */
 using System.Text.RegularExpressions;
 using MessageBus;
-using ProjectTree.Messages;
 using ProjectTree.Messages.CommandResults;
 using ProjectTree.Messages.Commands;
 using ProjectTree.Messages.Events;
@@ -22,50 +21,43 @@ namespace ProjectTree.Tests;
 
 public sealed class ProgramLinkTests
 {
-    private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);
-    private static readonly Version IdeVersion = new(1, 0);
-
-    private readonly ConfiguratorAndEventsTests.LogLines _log = new();
-    private readonly ModuleHost _host;
-    private readonly string _file = Path.Combine(Directory.CreateTempSubdirectory("projecttree-").FullName, "line", "line.ptproj");
-    private Guid _device, _pous, _taskManager;
-
-    public ProgramLinkTests() => _host = new ModuleHost(log: _log);
+    private readonly TestProject _project = new("line");
 
     [Fact]
     public async Task Linked_programs_are_announced_with_their_orders_and_come_back_after_reopening()
     {
-        await Create();
-        await Add("program", "Main", _pous);
-        await Add("program", "Aux", _pous);
-        var fast = await Add("cyclic_task", "Fast", _taskManager);
-        var from = _host.Events.Received.Count;
+        await _project.Create();
+        await Add("program", "Main", _project.Pous);
+        await Add("program", "Aux", _project.Pous);
+        var fast = await Add("cyclic_task", "Fast", _project.TaskManager);
+        var from = _project.Host.Events.Received.Count;
 
-        Assert.False((await Link(fast, (1, "Main"), (2, "Aux")))?.IsFailure);
+        Assert.False((await _project.Link(fast, (1, "Main"), (2, "Aux")))?.IsFailure);
 
         Assert.Equal([("Main", 1, "Fast"), ("Aux", 2, "Fast")],
             (await Next<ProgramLinkedToTaskEvent>(2, from)).Select(e => (e.ProgramName, e.ProgramExecutionOrder, e.TaskName)));
         Assert.Equal(2, await LinkCount(fast));
 
-        from = await Reopen();
-        var links = _host.Events.Received.Skip(from).OfType<ProgramLinkedToTaskEvent>().ToList();
+        await _project.Save();
+        from = await _project.Reopen();
+        var links = _project.Host.Events.Received.Skip(from).OfType<ProgramLinkedToTaskEvent>().ToList();
         Assert.Equal([("Main", 1), ("Aux", 2)], links.Select(e => (e.ProgramName, e.ProgramExecutionOrder)));
         Assert.Equal(2, await LinkCount(links[0].TaskComponentUId));
-        Assert.Equal(2, _host.Events.Received.Skip(from).OfType<ProgramStateChangedEvent>().Count(e => e.IsActive));
-        Assert.Empty(_host.Errors.Errors);
+        Assert.Equal(2, _project.Host.Events.Received.Skip(from).OfType<ProgramStateChangedEvent>().Count(e => e.IsActive));
+        Assert.Empty(_project.Host.Errors.Errors);
     }
 
     [Fact]
     public async Task Unlinking_announces_the_link_and_a_program_left_without_tasks()
     {
-        await Create();
-        var main = await Add("program", "Main", _pous);
-        var aux = await Add("program", "Aux", _pous);
-        var fast = await Add("cyclic_task", "Fast", _taskManager);
-        var slow = await Add("cyclic_task", "Slow", _taskManager);
-        Assert.False((await Link(fast, (1, "Main"), (2, "Aux")))?.IsFailure);
-        Assert.False((await Link(slow, (1, "Main")))?.IsFailure);
-        var from = _host.Events.Received.Count;
+        await _project.Create();
+        var main = await Add("program", "Main", _project.Pous);
+        var aux = await Add("program", "Aux", _project.Pous);
+        var fast = await Add("cyclic_task", "Fast", _project.TaskManager);
+        var slow = await Add("cyclic_task", "Slow", _project.TaskManager);
+        Assert.False((await _project.Link(fast, (1, "Main"), (2, "Aux")))?.IsFailure);
+        Assert.False((await _project.Link(slow, (1, "Main")))?.IsFailure);
+        var from = _project.Host.Events.Received.Count;
 
         Assert.False((await Unlink(fast, 2, "Aux"))?.IsFailure);
         Assert.False((await Unlink(fast, 1, "Main"))?.IsFailure);
@@ -73,33 +65,33 @@ public sealed class ProgramLinkTests
         Assert.Equal([("Aux", 2, "Fast"), ("Main", 1, "Fast")],
             (await Next<ProgramUnlinkedFromTaskEvent>(2, from)).Select(e => (e.ProgramName, e.ProgramExecutionOrder, e.TaskName)));
         // Main is still linked to Slow: only Aux goes inactive.
-        Assert.False((await Find<ProgramStateChangedEvent>(from, e => e.ProgramComponentUId == aux)).IsActive);
-        await _host.Events.Quiet(TimeSpan.FromMilliseconds(300));
-        Assert.DoesNotContain(_host.Events.Received.Skip(from), e => e is ProgramStateChangedEvent { ProgramComponentUId: var uid } && uid == main);
+        Assert.False((await _project.Find<ProgramStateChangedEvent>(from, e => e.ProgramComponentUId == aux)).IsActive);
+        await _project.Host.Events.Quiet(TimeSpan.FromMilliseconds(300));
+        Assert.DoesNotContain(_project.Host.Events.Received.Skip(from), e => e is ProgramStateChangedEvent { ProgramComponentUId: var uid } && uid == main);
         Assert.Equal(0, await LinkCount(fast));
-        Assert.DoesNotContain("link=", File.ReadAllText(Path.Combine(Folder, "Tasks", "Fast.task")));
-        Assert.Empty(_host.Errors.Errors);
+        Assert.DoesNotContain("link=", File.ReadAllText(Path.Combine(_project.Folder, "Tasks", "Fast.task")));
+        Assert.Empty(_project.Host.Errors.Errors);
     }
 
     [Fact]
     public async Task A_plug_in_refusal_fails_the_link_and_undoes_the_unlink_in_the_project()
     {
-        await Create();
-        await Add("program", "Main", _pous);
-        var fast = await Add("cyclic_task", "Fast", _taskManager);
-        var from = _host.Events.Received.Count;
+        await _project.Create();
+        await Add("program", "Main", _project.Pous);
+        var fast = await Add("cyclic_task", "Fast", _project.TaskManager);
+        var from = _project.Host.Events.Received.Count;
 
-        _host.Plugins.RefuseNext("LinkProgramsToTaskCommand");
-        Assert.True((await Link(fast, (1, "Main")))?.IsFailure);
+        _project.Host.Plugins.RefuseNext("LinkProgramsToTaskCommand");
+        Assert.True((await _project.Link(fast, (1, "Main")))?.IsFailure);
         Assert.Equal(0, await LinkCount(fast));
 
-        Assert.False((await Link(fast, (1, "Main")))?.IsFailure);
-        _host.Plugins.RefuseNext("UnlinkProgramFromTaskCommand");
+        Assert.False((await _project.Link(fast, (1, "Main")))?.IsFailure);
+        _project.Host.Plugins.RefuseNext("UnlinkProgramFromTaskCommand");
         Assert.True((await Unlink(fast, 1, "Main"))?.IsFailure);
         Assert.Equal(1, await LinkCount(fast));
-        await _host.Events.Quiet(TimeSpan.FromMilliseconds(300));
-        Assert.Single(_host.Events.Received.Skip(from).OfType<ProgramLinkedToTaskEvent>());
-        Assert.DoesNotContain(_host.Events.Received.Skip(from), e => e is ProgramUnlinkedFromTaskEvent or ProgramStateChangedEvent);
+        await _project.Host.Events.Quiet(TimeSpan.FromMilliseconds(300));
+        Assert.Single(_project.Host.Events.Received.Skip(from).OfType<ProgramLinkedToTaskEvent>());
+        Assert.DoesNotContain(_project.Host.Events.Received.Skip(from), e => e is ProgramUnlinkedFromTaskEvent or ProgramStateChangedEvent);
         // The project got back the very link it had: it unlinks again.
         Assert.False((await Unlink(fast, 1, "Main"))?.IsFailure);
     }
@@ -107,98 +99,82 @@ public sealed class ProgramLinkTests
     [Fact]
     public async Task The_task_editors_link_events_change_the_projects_links_or_reach_the_shell()
     {
-        await Create();
-        await Add("program", "Main", _pous);
-        var aux = await Add("program", "Aux", _pous);
-        var fast = await Add("cyclic_task", "Fast", _taskManager);
-        var from = _host.Events.Received.Count;
+        await _project.Create();
+        await Add("program", "Main", _project.Pous);
+        var aux = await Add("program", "Aux", _project.Pous);
+        var fast = await Add("cyclic_task", "Fast", _project.TaskManager);
+        var from = _project.Host.Events.Received.Count;
 
-        await _host.Plugins.PublishProgramsLinkedToTask(fast, "Main", "Aux");
+        await _project.Host.Plugins.PublishProgramsLinkedToTask(fast, "Main", "Aux");
         Assert.Equal([("Main", 1), ("Aux", 2)], (await Next<ProgramLinkedToTaskEvent>(2, from)).Select(e => (e.ProgramName, e.ProgramExecutionOrder)));
         // The two links change places.
-        await _host.Plugins.PublishProgramLinkOrderChanged(fast, 1, 2);
+        await _project.Host.Plugins.PublishProgramLinkOrderChanged(fast, 1, 2);
         Assert.Equal([("Main", 1, 2), ("Aux", 2, 1)], (await Next<ProgramLinkOrderChangedEvent>(2, from)).Select(e => (e.ProgramName, e.OldOrder, e.NewOrder)));
-        await _host.Plugins.PublishProgramUnlinkedFromTask(fast, 1);
-        var unlinked = await _host.Events.WaitFor<ProgramUnlinkedFromTaskEvent>(Timeout, from);
+        await _project.Host.Plugins.PublishProgramUnlinkedFromTask(fast, 1);
+        var unlinked = await _project.WaitFor<ProgramUnlinkedFromTaskEvent>(from);
         Assert.Equal(("Aux", 1, "Fast"), (unlinked.ProgramName, unlinked.ProgramExecutionOrder, unlinked.TaskName));
-        Assert.False((await Find<ProgramStateChangedEvent>(from, e => e.ProgramComponentUId == aux)).IsActive);
+        Assert.False((await _project.Find<ProgramStateChangedEvent>(from, e => e.ProgramComponentUId == aux)).IsActive);
 
-        await _host.Plugins.PublishProgramLinkBecameInvalid(fast, 2, "no body");
-        await _log.WaitFor($"[shell] link 2 (Main) of task {fast}: Fast: Main - no body", Timeout);
-        await _host.Plugins.PublishProgramLinkBecomeValid(fast, 2);
-        var valid = await _host.Events.WaitFor<ProgramLinkBecomeValidEvent>(Timeout, from);
+        await _project.Host.Plugins.PublishProgramLinkBecameInvalid(fast, 2, "no body");
+        await _project.Log.WaitFor($"[shell] link 2 (Main) of task {fast}: Fast: Main - no body");
+        await _project.Host.Plugins.PublishProgramLinkBecomeValid(fast, 2);
+        var valid = await _project.WaitFor<ProgramLinkBecomeValidEvent>(from);
         Assert.Equal((fast, 2, "Main"), (valid.TaskComponentUId, valid.Order, valid.ProgramName));
 
         // The project holds Main at its new place, and nothing else.
         Assert.Equal(1, await LinkCount(fast));
         Assert.False((await Unlink(fast, 2, "Main"))?.IsFailure);
-        Assert.Empty(_host.Errors.Errors);
+        Assert.Empty(_project.Host.Errors.Errors);
     }
 
     [Fact]
     public async Task Links_past_the_limit_an_empty_program_name_and_a_program_the_project_lacks_are_harmless()
     {
-        await Create();
-        await Add("program", "Main", _pous);
-        var aux = await Add("program", "Aux", _pous);
-        var fast = await Add("cyclic_task", "Fast", _taskManager);
-        Assert.False((await Link(fast, (1, "Main"), (2, "Aux")))?.IsFailure);
+        await _project.Create();
+        await Add("program", "Main", _project.Pous);
+        var aux = await Add("program", "Aux", _project.Pous);
+        var fast = await Add("cyclic_task", "Fast", _project.TaskManager);
+        Assert.False((await _project.Link(fast, (1, "Main"), (2, "Aux")))?.IsFailure);
 
-        var refusal = Assert.IsType<CanNotAddComponentResponse>(await _host.Ask<Message>(h => new CanLinkProgramsToTaskQuery(h, fast, 2)));
+        var refusal = Assert.IsType<CanNotAddComponentResponse>(await _project.Host.Ask<Message>(h => new CanLinkProgramsToTaskQuery(h, fast, 2)));
         Assert.EndsWith("'2'.", refusal.Message);
-        Assert.True((await Link(fast, (3, "Main"), (4, "Aux")))?.IsFailure);
+        Assert.True((await _project.Link(fast, (3, "Main"), (4, "Aux")))?.IsFailure);
         Assert.Equal(2, await LinkCount(fast));
         // The editor's links past the limit and its link without a program name leave the project
         // as it was; the unlink after them waits for them and finds the rest.
-        await _host.Plugins.PublishProgramsLinkedToTask(fast, "A", "B");
-        await _host.Broker.Send(new Editor.ProgramsLinkedToTaskEvent(fast, [9], [""]));
-        var from = _host.Events.Received.Count;
+        await _project.Host.Plugins.PublishProgramsLinkedToTask(fast, "A", "B");
+        await _project.Host.Broker.Send(new Editor.ProgramsLinkedToTaskEvent(fast, [9], [""]));
+        var from = _project.Host.Events.Received.Count;
         Assert.False((await Unlink(fast, 2, "Aux"))?.IsFailure);
         Assert.Equal(1, await LinkCount(fast));
-        Assert.IsType<ArgumentException>(Assert.Single(_host.Errors.Errors));
-        await Find<ProgramStateChangedEvent>(from, e => e.ProgramComponentUId == aux);
+        Assert.IsType<ArgumentException>(Assert.Single(_project.Host.Errors.Errors));
+        await _project.Find<ProgramStateChangedEvent>(from, e => e.ProgramComponentUId == aux);
 
         // A link to a program the project doesn't hold is kept as any other; the program, once added, is active.
-        from = _host.Events.Received.Count;
-        Assert.False((await Link(fast, (5, "Ghost")))?.IsFailure);
-        Assert.Equal("Ghost", (await _host.Events.WaitFor<ProgramLinkedToTaskEvent>(Timeout, from)).ProgramName);
-        var ghost = await Add("program", "Ghost", _pous);
-        Assert.True((await Find<ProgramStateChangedEvent>(from, e => e.ProgramComponentUId == ghost)).IsActive);
+        from = _project.Host.Events.Received.Count;
+        Assert.False((await _project.Link(fast, (5, "Ghost")))?.IsFailure);
+        Assert.Equal("Ghost", (await _project.WaitFor<ProgramLinkedToTaskEvent>(from)).ProgramName);
+        var ghost = await Add("program", "Ghost", _project.Pous);
+        Assert.True((await _project.Find<ProgramStateChangedEvent>(from, e => e.ProgramComponentUId == ghost)).IsActive);
     }
 
-    private string Folder => Path.GetDirectoryName(_file)!;
-
-    private async Task Create()
-    {
-        await _host.Broker.Send(new LoadTargetsCommand());
-        await _host.Events.WaitFor<TargetsLoadedEvent>(Timeout);
-        Assert.False((await _host.Ask<CreateNewProjectResult>(h =>
-            new CreateNewProjectCommand(h, Guid.NewGuid(), "basic_controller", _file, "standard", "tests", IdeVersion)))?.IsFailure);
-        _device = (await _host.Events.WaitFor<DeviceAddedEvent>(Timeout)).DeviceUId;
-        _pous = (await _host.Events.WaitFor<PouAddedEvent>(Timeout)).ComponentUId;
-        _taskManager = (await _host.Events.WaitFor<TaskManagerAddedEvent>(Timeout)).UniqueId;
-    }
-
+    /// <summary>Adds the component, which must succeed, and gives its UId once it was announced.</summary>
     private async Task<Guid> Add(string kind, string name, Guid parent)
     {
-        var uid = Guid.NewGuid();
-        Assert.False((await _host.Ask<AddNewComponentResult>(h => new AddNewComponentCommand(h, uid, _device, kind, name, parent)))?.IsFailure, name);
+        var uid = await _project.Add(kind, name, parent);
         // The add's events may come after its answer: the last one is waited for, so that they don't mingle with the links' events.
         if (kind == "program")
-            await Find<ProgramStateChangedEvent>(0, e => e.ProgramComponentUId == uid);
+            await _project.Find<ProgramStateChangedEvent>(0, e => e.ProgramComponentUId == uid);
         else
-            await Find<ComponentAddedEvent>(0, e => e.Component.UniqueId == uid);
+            await _project.Find<ComponentAddedEvent>(0, e => e.Component.UniqueId == uid);
         return uid;
     }
 
-    private Task<AddProgramLinksToTaskResult?> Link(Guid task, params (int Order, string Program)[] links) =>
-        _host.Ask<AddProgramLinksToTaskResult>(h => new AddProgramLinksToTaskCommand(h, task, [.. links.Select(l => l.Order)], [.. links.Select(l => l.Program)]));
-
     private Task<RemoveComponentResult?> Unlink(Guid task, int order, string program) =>
-        _host.Ask<RemoveComponentResult>(h => new RemoveProgramLinkFromTaskCommand(h, task, order, program));
+        _project.Host.Ask<RemoveComponentResult>(h => new RemoveProgramLinkFromTaskCommand(h, task, order, program));
 
     /// <summary>How many program links the project holds for the task (of the target's 3): the refusal to link 3 more names them.</summary>
-    private async Task<int> LinkCount(Guid task) => await _host.Ask<Message>(h => new CanLinkProgramsToTaskQuery(h, task, 3)) switch
+    private async Task<int> LinkCount(Guid task) => await _project.Host.Ask<Message>(h => new CanLinkProgramsToTaskQuery(h, task, 3)) switch
     {
         CanAddComponentResponse => 0,
         CanNotAddComponentResponse refusal => int.Parse(Regex.Matches(refusal.Message, @"'(\d+)'")[^1].Groups[1].Value),
@@ -211,34 +187,10 @@ public sealed class ProgramLinkTests
         var found = new List<T>();
         while (found.Count < count)
         {
-            found.Add(await _host.Events.WaitFor<T>(Timeout, from));
-            from = _host.Events.Received.ToList().IndexOf(found[^1]) + 1;
+            found.Add(await _project.WaitFor<T>(from));
+            from = _project.Host.Events.Received.ToList().IndexOf(found[^1]) + 1;
         }
 
         return found;
-    }
-
-    /// <summary>The first event of type <typeparamref name="T"/> from index <paramref name="from"/> that matches, waiting for it.</summary>
-    private async Task<T> Find<T>(int from, Func<T, bool> match) where T : Event
-    {
-        while (true)
-        {
-            var found = await _host.Events.WaitFor<T>(Timeout, from);
-            if (match(found))
-                return found;
-            from = _host.Events.Received.ToList().IndexOf(found) + 1;
-        }
-    }
-
-    /// <summary>Saves, resets and opens the project; gives the index of the first event of the opening.</summary>
-    private async Task<int> Reopen()
-    {
-        Assert.False((await _host.Ask<SaveProjectResult>(h => new SaveProjectCommand(h)))?.IsFailure);
-        Assert.False((await _host.Ask<ResetResult>(h => new ResetCommand(h)))?.IsFailure);
-        var from = _host.Events.Received.Count;
-        Assert.False((await _host.Ask<OpenProjectFromFileResult>(h => new OpenProjectFromFileCommand(h, _file, IdeVersion)))?.IsFailure);
-        var created = await _host.Events.WaitFor<ProjectCreatedEvent>(Timeout, from);
-        await _host.Events.WaitFor<ProjectSavedEvent>(Timeout, _host.Events.Received.ToList().IndexOf(created));
-        return from;
     }
 }

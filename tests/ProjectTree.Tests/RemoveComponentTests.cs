@@ -7,7 +7,6 @@
  * nothing.
  */
 using MessageBus;
-using ProjectTree.Messages;
 using ProjectTree.Messages.CommandResults;
 using ProjectTree.Messages.Commands;
 using ProjectTree.Messages.Events;
@@ -17,63 +16,56 @@ namespace ProjectTree.Tests;
 
 public sealed class RemoveComponentTests
 {
-    private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);
-    private static readonly Version IdeVersion = new(1, 0);
-
-    private readonly ModuleHost _host = new();
-    private readonly string _file = Path.Combine(Directory.CreateTempSubdirectory("projecttree-").FullName, "r", "r.ptproj");
-    private Guid _device, _pous, _taskManager, _communications;
-
-    private string Folder => Path.GetDirectoryName(_file)!;
+    private readonly TestProject _project = new("r");
 
     [Fact]
     public async Task Removed_pous_and_tasks_are_announced_and_gone_after_a_reopen()
     {
-        await Create();
-        var main = await Add("program", "Main", _pous);
-        var aux = await Add("program", "Aux", _pous);
-        var fast = await Add("cyclic_task", "Fast", _taskManager);
-        Assert.False((await _host.Ask<AddProgramLinksToTaskResult>(h => new AddProgramLinksToTaskCommand(h, fast, [0], ["Main"])))?.IsFailure);
+        await _project.Create();
+        var main = await Add("program", "Main", _project.Pous);
+        var aux = await Add("program", "Aux", _project.Pous);
+        var fast = await Add("cyclic_task", "Fast", _project.TaskManager);
+        Assert.False((await _project.Link(fast, (0, "Main")))?.IsFailure);
 
-        var from = _host.Events.Received.Count;
+        var from = _project.Host.Events.Received.Count;
         Assert.False((await RemovePou(aux))?.IsFailure);
-        Assert.Equal(aux, (await _host.Events.WaitFor<ComponentRemovedEvent>(Timeout, from)).ComponentUId);
-        from = _host.Events.Received.Count;
-        Assert.False((await _host.Ask<RemoveComponentResult>(h => new RemoveTaskComponentCommand(h, fast, _device, UrnOf(fast))))?.IsFailure);
+        Assert.Equal(aux, (await _project.WaitFor<ComponentRemovedEvent>(from)).ComponentUId);
+        from = _project.Host.Events.Received.Count;
+        Assert.False((await _project.Host.Ask<RemoveComponentResult>(h => new RemoveTaskComponentCommand(h, fast, _project.Device, UrnOf(fast))))?.IsFailure);
 
-        Assert.Equal(fast, (await _host.Events.WaitFor<ComponentRemovedEvent>(Timeout, from)).ComponentUId);
-        var inactive = await _host.Events.WaitFor<ProgramStateChangedEvent>(Timeout, from);
+        Assert.Equal(fast, (await _project.WaitFor<ComponentRemovedEvent>(from)).ComponentUId);
+        var inactive = await _project.WaitFor<ProgramStateChangedEvent>(from);
         Assert.Equal((main, false), (inactive.ProgramComponentUId, inactive.IsActive));
-        Assert.False(File.Exists(Path.Combine(Folder, "POUs", "Aux.prg")));
-        Assert.False(File.Exists(Path.Combine(Folder, "Tasks", "Fast.task")));
-        Assert.Equal(["Main"], (await Reopen()).OfType<ComponentOpeningStartedEvent>().Select(e => e.Name));
+        Assert.False(File.Exists(Path.Combine(_project.Folder, "POUs", "Aux.prg")));
+        Assert.False(File.Exists(Path.Combine(_project.Folder, "Tasks", "Fast.task")));
+        Assert.Equal(["Main"], _project.EventsFrom(await _project.Reopen()).OfType<ComponentOpeningStartedEvent>().Select(e => e.Name));
     }
 
     [Fact]
     public async Task A_removed_configurator_device_is_announced_and_gone_after_a_reopen()
     {
-        await Create();
-        var sensor = await AddDevice("Sensor");
-        await AddDevice("Valve");
-        var from = _host.Events.Received.Count;
+        await _project.Create();
+        var sensor = (await _project.AddDevice("Sensor")).ComponentUId;
+        await _project.AddDevice("Valve");
+        var from = _project.Host.Events.Received.Count;
 
         Assert.False((await RemoveDevice(sensor))?.IsFailure);
 
-        Assert.Equal(sensor, (await _host.Events.WaitFor<ComponentRemovedEvent>(Timeout, from)).ComponentUId);
-        Assert.False(File.Exists(Path.Combine(Folder, "Devices", "Sensor.cdev")));
-        Assert.Equal(["Valve"], (await Reopen()).OfType<ConfiguratorDeviceAddedEvent>().Select(e => e.InstanceName));
+        Assert.Equal(sensor, (await _project.WaitFor<ComponentRemovedEvent>(from)).ComponentUId);
+        Assert.False(File.Exists(Path.Combine(_project.Folder, "Devices", "Sensor.cdev")));
+        Assert.Equal(["Valve"], _project.EventsFrom(await _project.Reopen()).OfType<ConfiguratorDeviceAddedEvent>().Select(e => e.InstanceName));
     }
 
     [Fact]
     public async Task Communication_components_go_after_their_children_and_a_uart_clash_ends()
     {
-        await Create();
-        var master = await Add("modbus_master_tcp", "Master", _communications);
+        await _project.Create();
+        var master = await Add("modbus_master_tcp", "Master", _project.Communications);
         var meters = new[] { await Add("modbus_slave_device", "Meter1", master), await Add("modbus_slave_device", "Meter2", master) };
-        var first = await Add("uart_1", "First", await Add("modbus_slave", "Slave1", _communications));
-        var slave = await Add("modbus_slave", "Slave2", _communications);
+        var first = await Add("uart_1", "First", await Add("modbus_slave", "Slave1", _project.Communications));
+        var slave = await Add("modbus_slave", "Slave2", _project.Communications);
         var children = new[] { await Add("uart_1", "Second", slave), await Add("tcp_server", "Server", slave) };
-        await _host.Events.WaitFor<MultipleUartUsageDetectedEvent>(Timeout);
+        await _project.WaitFor<MultipleUartUsageDetectedEvent>();
 
         var gone = (await RemoveCommunication(master)).OfType<CommunicationComponentRemovedEvent>().Select(e => e.ComponentUId).ToList();
         Assert.Equal([.. meters.Order(), master], [.. gone.Take(2).Order(), .. gone.Skip(2)]);
@@ -81,112 +73,76 @@ public sealed class RemoveComponentTests
         Assert.Equal(children.Order(), removed.OfType<CommunicationInterfaceRemovedEvent>().Select(e => e.ComponentUId).Order());
         Assert.Equal(first, Assert.Single(removed.OfType<MultipleUartUsageFixedEvent>()).ComponentUId);
         Assert.Equal(slave, Assert.IsType<CommunicationComponentRemovedEvent>(removed.Last(e => e is not ProjectSavedEvent)).ComponentUId);
-        Assert.Equal(["First", "Slave1"], (await Reopen()).OfType<ComponentOpeningStartedEvent>().Select(e => e.Name).Order());
+        Assert.Equal(["First", "Slave1"], _project.EventsFrom(await _project.Reopen()).OfType<ComponentOpeningStartedEvent>().Select(e => e.Name).Order());
     }
 
     [Fact]
     public async Task A_removal_the_project_can_not_make_fails_and_changes_nothing()
     {
-        await Create();
-        await Add("program", "Main", _pous);
-        var fast = await Add("cyclic_task", "Fast", _taskManager);
-        await Save();
-        var saved = File.ReadAllText(_file);
-        var from = _host.Events.Received.Count;
+        await _project.Create();
+        await Add("program", "Main", _project.Pous);
+        var fast = await Add("cyclic_task", "Fast", _project.TaskManager);
+        await _project.Save();
+        var saved = File.ReadAllText(_project.FileName);
+        var from = _project.Host.Events.Received.Count;
 
         // The plug-in holds the task and removes it; the project holds no POU under its UId.
         Assert.True((await RemovePou(fast))?.IsFailure);
 
-        await Save();
-        Assert.Equal(saved, File.ReadAllText(_file));
-        Assert.DoesNotContain(_host.Events.Received.Skip(from), e => e is ComponentRemovedEvent);
+        await _project.Save();
+        Assert.Equal(saved, File.ReadAllText(_project.FileName));
+        Assert.DoesNotContain(_project.Host.Events.Received.Skip(from), e => e is ComponentRemovedEvent);
     }
 
     [Fact]
     public async Task Removals_the_plug_in_or_the_configurator_refuse_fail_and_change_nothing()
     {
-        await Create();
-        var main = await Add("program", "Main", _pous);
-        var sensor = await AddDevice("Sensor");
-        await Save();
-        var saved = File.ReadAllText(_file);
-        var from = _host.Events.Received.Count;
+        await _project.Create();
+        var main = await Add("program", "Main", _project.Pous);
+        var sensor = (await _project.AddDevice("Sensor")).ComponentUId;
+        await _project.Save();
+        var saved = File.ReadAllText(_project.FileName);
+        var from = _project.Host.Events.Received.Count;
 
-        _host.Plugins.RefuseNext("RemoveComponentCommand");
+        _project.Host.Plugins.RefuseNext("RemoveComponentCommand");
         Assert.True((await RemovePou(main))?.IsFailure);
-        _host.Configurator.RefuseNext("RemoveDeviceCommand");
+        _project.Host.Configurator.RefuseNext("RemoveDeviceCommand");
         Assert.True((await RemoveDevice(sensor))?.IsFailure);
 
-        await Save();
-        Assert.Equal(saved, File.ReadAllText(_file));
-        Assert.DoesNotContain(_host.Events.Received.Skip(from), e => e is ComponentRemovedEvent);
-        Assert.True(File.Exists(Path.Combine(Folder, "POUs", "Main.prg")));
-        Assert.True(File.Exists(Path.Combine(Folder, "Devices", "Sensor.cdev")));
-    }
-
-    private async Task Create()
-    {
-        await _host.Broker.Send(new LoadTargetsCommand());
-        await _host.Events.WaitFor<TargetsLoadedEvent>(Timeout);
-        Assert.False((await _host.Ask<CreateNewProjectResult>(h =>
-            new CreateNewProjectCommand(h, Guid.NewGuid(), "basic_controller", _file, "standard", "tests", IdeVersion)))?.IsFailure);
-        _device = (await _host.Events.WaitFor<DeviceAddedEvent>(Timeout)).DeviceUId;
-        _pous = (await _host.Events.WaitFor<PouAddedEvent>(Timeout)).ComponentUId;
-        _taskManager = (await _host.Events.WaitFor<TaskManagerAddedEvent>(Timeout)).UniqueId;
-        _communications = _host.Events.Received.OfType<ComponentAddedEvent>().Select(e => e.Component).OfType<CommunicationsComponent>().Single().UniqueId;
+        await _project.Save();
+        Assert.Equal(saved, File.ReadAllText(_project.FileName));
+        Assert.DoesNotContain(_project.Host.Events.Received.Skip(from), e => e is ComponentRemovedEvent);
+        Assert.True(File.Exists(Path.Combine(_project.Folder, "POUs", "Main.prg")));
+        Assert.True(File.Exists(Path.Combine(_project.Folder, "Devices", "Sensor.cdev")));
     }
 
     /// <summary>Adds the component, which must succeed, and gives its UId once the project was saved with it.</summary>
     private async Task<Guid> Add(string kind, string name, Guid parent)
     {
-        var uid = Guid.NewGuid();
-        var from = _host.Events.Received.Count;
-        Assert.False((await _host.Ask<AddNewComponentResult>(h => new AddNewComponentCommand(h, uid, _device, kind, name, parent)))?.IsFailure, $"{kind} {name}");
-        await _host.Events.WaitFor<ProjectSavedEvent>(Timeout, from);
+        var from = _project.Host.Events.Received.Count;
+        var uid = await _project.Add(kind, name, parent);
+        await _project.WaitFor<ProjectSavedEvent>(from);
         return uid;
-    }
-
-    /// <summary>The configurator asks for a device; gives its UId once the project was saved with it.</summary>
-    private async Task<Guid> AddDevice(string name)
-    {
-        var from = _host.Events.Received.Count;
-        await _host.Configurator.PublishAddDeviceRequestCreated(name);
-        var added = await _host.Events.WaitFor<ConfiguratorDeviceAddedEvent>(Timeout, from);
-        await _host.Events.WaitFor<ProjectSavedEvent>(Timeout, from);
-        return added.ComponentUId;
     }
 
     /// <summary>The URN the component was announced with (PouComponentAddedEvent, ComponentAddedEvent, ConfiguratorDeviceAddedEvent).</summary>
     private Urn UrnOf(Guid uid) =>
-        _host.Events.Received.Select(e => e is ComponentAddedEvent added ? (object)added.Component : e)
+        _project.Host.Events.Received.Select(e => e is ComponentAddedEvent added ? (object)added.Component : e)
             .Where(o => o.GetType().GetProperty("ComponentUId")?.GetValue(o) as Guid? == uid || o.GetType().GetProperty("UniqueId")?.GetValue(o) as Guid? == uid)
             .Select(o => o.GetType().GetProperty("PluginUrn")?.GetValue(o)).OfType<Urn>().First();
 
     private Task<RemoveComponentResult?> RemovePou(Guid uid) =>
-        _host.Ask<RemoveComponentResult>(h => new RemovePouComponentCommand(h, uid, _device, UrnOf(uid)));
+        _project.Host.Ask<RemoveComponentResult>(h => new RemovePouComponentCommand(h, uid, _project.Device, UrnOf(uid)));
 
     private Task<RemoveComponentResult?> RemoveDevice(Guid uid) =>
-        _host.Ask<RemoveComponentResult>(h => new RemoveConfiguratorDeviceCommand(h, uid, UrnOf(uid)));
+        _project.Host.Ask<RemoveComponentResult>(h => new RemoveConfiguratorDeviceCommand(h, uid, UrnOf(uid)));
 
     /// <summary>Removes the component, which must succeed; gives the events up to the save that followed.</summary>
     private async Task<List<Event>> RemoveCommunication(Guid uid)
     {
-        var from = _host.Events.Received.Count;
-        Assert.False((await _host.Ask<RemoveComponentResult>(h => new RemoveCommunicationComponentCommand(h, uid, UrnOf(uid), _device)))?.IsFailure);
-        await _host.Events.WaitFor<ProjectSavedEvent>(Timeout, from);
-        return [.. _host.Events.Received.Skip(from)];
-    }
-
-    private async Task Save() => Assert.False((await _host.Ask<SaveProjectResult>(h => new SaveProjectCommand(h)))?.IsFailure);
-
-    /// <summary>Resets and opens the project; gives the events of the open.</summary>
-    private async Task<List<Event>> Reopen()
-    {
-        Assert.False((await _host.Ask<ResetResult>(h => new ResetCommand(h)))?.IsFailure);
-        var from = _host.Events.Received.Count;
-        Assert.False((await _host.Ask<OpenProjectFromFileResult>(h => new OpenProjectFromFileCommand(h, _file, IdeVersion)))?.IsFailure);
-        var created = await _host.Events.WaitFor<ProjectCreatedEvent>(Timeout, from);
-        await _host.Events.WaitFor<ProjectSavedEvent>(Timeout, _host.Events.Received.ToList().IndexOf(created));
-        return [.. _host.Events.Received.Skip(from)];
+        var from = _project.Host.Events.Received.Count;
+        Assert.False((await _project.Host.Ask<RemoveComponentResult>(h => new RemoveCommunicationComponentCommand(h, uid, UrnOf(uid), _project.Device)))?.IsFailure);
+        await _project.WaitFor<ProjectSavedEvent>(from);
+        return [.. _project.Host.Events.Received.Skip(from)];
     }
 }
