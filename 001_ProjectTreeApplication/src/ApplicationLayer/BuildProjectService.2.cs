@@ -20,7 +20,7 @@ namespace ProjectTree.Application.ApplicationLayer;
 /// Agent that builds the loaded project in two round trips: it asks for a revision first, then
 /// sends the build command carrying that revision.
 /// </summary>
-internal class BuildProjectService : BaseAgent
+internal partial class BuildProjectService : BaseAgent
 {
     private readonly IMessageBus _messageBus;
     private readonly IReplyAgent _projectRepo;
