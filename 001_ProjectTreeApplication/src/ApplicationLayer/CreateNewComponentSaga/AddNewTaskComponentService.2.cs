@@ -138,7 +138,11 @@ namespace ProjectTree.Application.ApplicationLayer.CreateNewComponentSaga
                                         .AsOption()
                                         .IfNone(() => throw new InvalidOperationException())
                                         .Tap(deviceTarget => AddTaskToProject(componentUId, fileNames, targetComponentId,
-                                            instanceName, parentComponentUId, pluginUrn)))))))),
+                                                instanceName, parentComponentUId, pluginUrn)
+                                            .ContinueWith(t => t.Exception != null
+                                                ? HandleFailureResult(componentUId, pluginUrn)
+                                                : Task.CompletedTask)
+                                            .Unwrap())))))))),
                     parentComponentUId,
                     new PluginsBridge.Messages.CyclicTaskComponent(componentUId, FList.CreateRange<PluginsBridge.Messages.ProgramLink>()),
                     TaskManagerComponent.PluginUrn
