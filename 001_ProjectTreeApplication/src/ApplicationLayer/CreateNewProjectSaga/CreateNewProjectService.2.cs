@@ -128,7 +128,14 @@ namespace ProjectTree.Application.ApplicationLayer.CreateNewProjectSaga
                                                     await trigger.Signal();
                                                 });
                                         },
-                                        _ => trigger.Signal()))),
+                                        _ =>
+                                        {
+                                            // The device could not be created, so the project
+                                            // creation is reported as failed and ended.
+                                            _errorHandler.Send(new InvalidOperationException("Device component creation failed."));
+                                            _messageBus.Send(new ProjectCreationEndedEvent());
+                                            return trigger.Signal();
+                                        }))),
                                 DeviceComponent.PluginUrn,
                                 Properties.Resources.DeviceComponentDefaultInstanceName,
                                 deviceUId,
@@ -299,7 +306,7 @@ namespace ProjectTree.Application.ApplicationLayer.CreateNewProjectSaga
                                     Prelude.Some(Unit.Default)
                                         .Tap(async _ =>
                                         {
-                                            // The three events are sent one after another in
+                                            // The two events are sent one after another in
                                             // separate async taps. The taps are not awaited
                                             // together, so only their start order is fixed, not
                                             // the order in which they complete.
@@ -307,10 +314,6 @@ namespace ProjectTree.Application.ApplicationLayer.CreateNewProjectSaga
                                                 ev.ProjectUId,
                                                 ev.FileName,
                                                 FList<string>.Empty.Add(ev.ProjectDeviceTargetUId)));
-                                        })
-                                        .Tap(async _ =>
-                                        {
-                                            await _messageBus.Send(new ProjectSavedEvent());
                                         })
                                         .Tap(async _ =>
                                         {
