@@ -20,6 +20,7 @@ public sealed class ProjectFileTests
     public async Task A_new_project_is_written_and_opens_again_with_its_components()
     {
         var device = await _project.Create();
+        Assert.Single(_project.Host.Events.Received.OfType<ProjectSavedEvent>());
         foreach (var (kind, name, parent) in new[] { ("program", "Main", _project.Pous), ("cyclic_task", "Fast", _project.TaskManager),
                      ("modbus_master_tcp", "Master", _project.Communications) })
             await _project.Add(kind, name, parent);

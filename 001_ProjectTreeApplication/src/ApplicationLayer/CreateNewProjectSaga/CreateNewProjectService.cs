@@ -409,15 +409,13 @@ internal class CreateNewProjectService : Orchestrator
                 ev.Device.ConnectionSettings.UniqueId));
 
     /// <summary>
-    /// Publishes ProjectCreatedEvent with a one-element target id list, then sends
-    /// ProjectSavedEvent only after the first send completes.
+    /// Publishes ProjectCreatedEvent with a one-element target id list.
     /// </summary>
     private Func<ProjectCreated, Task> HandleProjectCreated() => ev =>
         _messageBus.Send(new ProjectCreatedEvent(
                 ev.ProjectUId,
                 ev.FileName.Value,
-                FList.Empty.Add(ev.ProjectDeviceTargetUId)))
-            .Then(() => _messageBus.Send(new ProjectSavedEvent()));
+                FList.Empty.Add(ev.ProjectDeviceTargetUId)));
 
     /// <summary>
     /// An event with no connectable components throws InvalidOperationException instead of
