@@ -169,7 +169,8 @@ namespace ProjectTree.Application.ApplicationLayer.OpenProjectSaga
                                             Prelude.Some(Unit.Default)
                                                 .Where(ignored => r.IsFailure)
                                                 .Match<Task>(ignored =>
-                                                        HandleOpenComponentFromFileFailureResult(taskUId, pluginUrn),
+                                                        TaskEx.SelectMany(HandleOpenComponentFromFileFailureResult(taskUId, pluginUrn),
+                                                            incrementFunc),
                                                     () =>
                                                     {
                                                         // Domain handlers are registered before the project
