@@ -274,12 +274,17 @@ internal class RenameComponentOrchestrator
     /// follow, and the header is completed last.
     /// </summary>
     protected override Task OnSagaCompleted()
-        => Some(_eventsToSend)
-            .Where(events => !events.IsEmpty)
-            .Tap(events => events.ForEach(ev => _messageBus.Send(ev)))
-            .MatchAll(
+        => SendBufferedEvents()
+            .Then(
                 () => _messageBus.Send(new ProjectSavedEvent()).Then(() => _context.ReturnChannel
                     .Send(RenameComponentResult.AsSuccess()).Then(() => _context.CompletionHeader.Complete())));
+
+    private Task SendBufferedEvents()
+    {
+        var sends = Task.CompletedTask;
+        _eventsToSend.ForEach(ev => sends = sends.Then(() => _messageBus.Send(ev)));
+        return sends;
+    }
 
     /// <summary>
     /// Failure, compensation and failed compensation all send the same failure result, so the
