@@ -69,6 +69,8 @@ public sealed class ConfiguratorAndEventsTests
     [Fact]
     public async Task Applied_connection_settings_start_polling_the_projects_target()
     {
+        // With no project there is nothing to poll, and the commands after it still run.
+        await _project.Host.Broker.Send(new PluginsBridge.Messages.Events.ConnectionSettingsAppliedEvent("admin", "secret", "127.0.0.1", "502", Guid.NewGuid()));
         var device = await _project.Create();
 
         await _project.Host.Plugins.PublishConnectionSettingsApplied(device.ConnectionSettingsComponentUId, "admin", "secret", "127.0.0.1", "502");

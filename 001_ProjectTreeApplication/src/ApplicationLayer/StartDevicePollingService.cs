@@ -3,7 +3,7 @@
  * ConnectionSettingsApplied handler asks the project repository for the current project and throws
  * InvalidOperationException when none comes back. It then sends a StartDevicePollingCommand built
  * from the message's login, password, address and port plus project metadata. The message header
- * is completed only after the command has been sent.
+ * is completed once the command has been sent, or when that fails.
  */
 using AgentModel;
 using AgentModel.Contract;
@@ -34,25 +34,33 @@ internal sealed class StartDevicePollingService : BaseAgent
         RegisterHandler<ConnectionSettingsApplied>(Handle);
     }
 
-    private Task Handle(ConnectionSettingsApplied c)
+    private async Task Handle(ConnectionSettingsApplied c)
     {
-        return _projectRepository.Ask<Project>(LoadSingleProject.Instance)
-            .AsOption()
-            .Then(option => option.ThrowIfNone<InvalidOperationException>())
-            .Tap(project =>
-            {
-                // Head takes the first device target id and version, so only the first target is
-                // used. The modification id is looked up from the connection settings component
-                // named in the message.
-                return _messageBus.Send(new StartDevicePollingCommand(
-                                            c.Login,
-                                            c.Password,
-                                            c.IpAddress,
-                                            c.Port,
-                                            project.MetaData.DeviceTargetUIds.Head,
-                                            project.MetaData.DeviceTargetVersions.Head,
-                                            project.GetDeviceModificationIdByConnectionSettings(c.ConnectionSettingsComponentUId)))
-                            .Then(c.Header.Complete);
-            });
+        try
+        {
+            await _projectRepository.Ask<Project>(LoadSingleProject.Instance)
+                .AsOption()
+                .Then(option => option.ThrowIfNone<InvalidOperationException>())
+                .Tap(project =>
+                {
+                    // Head takes the first device target id and version, so only the first target is
+                    // used. The modification id is looked up from the connection settings component
+                    // named in the message.
+                    return _messageBus.Send(new StartDevicePollingCommand(
+                                                c.Login,
+                                                c.Password,
+                                                c.IpAddress,
+                                                c.Port,
+                                                project.MetaData.DeviceTargetUIds.Head,
+                                                project.MetaData.DeviceTargetVersions.Head,
+                                                project.GetDeviceModificationIdByConnectionSettings(c.ConnectionSettingsComponentUId)))
+                                .Then(c.Header.Complete);
+                });
+        }
+        catch
+        {
+            c.Header.Complete();
+            throw;
+        }
     }
 }
