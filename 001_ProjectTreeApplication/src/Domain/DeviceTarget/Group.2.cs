@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using AgentModel;
@@ -12,9 +13,8 @@ namespace ProjectTree.Application.Domain.DeviceTarget
         internal Group(string name, IEnumerable<string> componentsId, IEnumerable<string> groupNames)
         {
             Name = name;
-            // Duplicates are dropped by the hash sets. Equality yields their elements in set
-            // enumeration order, so two equal sets built in different orders may not compare
-            // equal.
+            // Duplicates are dropped by the hash sets. Equality yields their elements in ordinal
+            // order, so two equal sets built in different orders compare equal.
             ComponentIds = componentsId.ToHashSet();
             GroupNames = groupNames.ToHashSet();
         }
@@ -27,12 +27,12 @@ namespace ProjectTree.Application.Domain.DeviceTarget
         {
             yield return Name;
 
-            foreach (var componentId in ComponentIds)
+            foreach (var componentId in ComponentIds.OrderBy(id => id, StringComparer.Ordinal))
             {
                 yield return componentId;
             }
 
-            foreach (var groupName in GroupNames)
+            foreach (var groupName in GroupNames.OrderBy(name => name, StringComparer.Ordinal))
             {
                 yield return groupName;
             }
