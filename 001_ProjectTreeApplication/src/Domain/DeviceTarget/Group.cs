@@ -3,6 +3,7 @@
  * ToHashSet, so duplicate ids collapse to one entry. DeviceTarget.FindRecursive walks GroupNames
  * to collect the components of every nested group.
  */
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using AgentModel;
@@ -29,9 +30,9 @@ namespace ProjectTree.Application.Domain.DeviceTarget
         protected override IEnumerable<object> GetEqualityAttributes()
         {
             yield return Name;
-            foreach (var componentId in ComponentIds)
+            foreach (var componentId in ComponentIds.OrderBy(id => id, StringComparer.Ordinal))
                 yield return componentId;
-            foreach (var groupName in GroupNames)
+            foreach (var groupName in GroupNames.OrderBy(n => n, StringComparer.Ordinal))
                 yield return groupName;
         }
     }
