@@ -33,8 +33,7 @@ namespace ProjectTree.Application.Domain.DeviceTarget
             yield return Description;
 
             // Equality relies on the immutable dictionaries enumerating in the same order for
-            // equal content, and on ImmutableArray comparing by reference, so two arrays with
-            // equal items differ.
+            // equal content; connectable arrays are compared item by item.
             foreach (KeyValuePair<string, string> keyValuePair in ConnectedComponents)
             {
                 yield return keyValuePair;
@@ -42,7 +41,12 @@ namespace ProjectTree.Application.Domain.DeviceTarget
 
             foreach (KeyValuePair<string, ImmutableArray<Component>> keyValuePair in ConnectableComponents)
             {
-                yield return keyValuePair;
+                yield return keyValuePair.Key;
+                yield return keyValuePair.Value.Length;
+                foreach (Component component in keyValuePair.Value)
+                {
+                    yield return component;
+                }
             }
         }
     }
