@@ -59,7 +59,11 @@ namespace ProjectTree.Application.Domain.DeviceTarget
             foreach (var pair in ConnectedComponents)
                 yield return pair;
             foreach (var pair in ConnectableComponents)
-                yield return pair;
+            {
+                yield return pair.Key;
+                foreach (var component in pair.Value)
+                    yield return component;
+            }
         }
     }
 }
