@@ -25,8 +25,9 @@ namespace ProjectTree.Application.Domain.DeviceTarget
 
         protected override IEnumerable<object> GetEqualityAttributes()
         {
-            // ConnectorId is not part of equality, so two slot connectors with different ids but
-            // equal other fields compare equal.
+            // ConnectorId is part of equality, so two slot connectors with different ids
+            // never compare equal.
+            yield return ConnectorId;
             yield return ConnectedByDefaultComponentId;
             yield return ConnectionsGroup;
             yield return AllowEmpty;

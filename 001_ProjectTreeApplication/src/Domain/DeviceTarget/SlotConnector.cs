@@ -1,7 +1,8 @@
 /*
  * Slot connector that offers the components of a named connections group.
  * DeviceTarget.FindConnectableComponentsBy passes ConnectionsGroup to FindRecursive to expand it
- * into components. Equality compares the default component, the group, AllowEmpty and DisplayName.
+ * into components. Equality compares the connector id, the default component, the group, AllowEmpty
+ * and DisplayName.
  */
 using System.Collections.Generic;
 
@@ -33,6 +34,7 @@ namespace ProjectTree.Application.Domain.DeviceTarget
 
         protected override IEnumerable<object> GetEqualityAttributes()
         {
+            yield return ConnectorId;
             yield return ConnectedByDefaultComponentId;
             yield return ConnectionsGroup;
             yield return AllowEmpty;
