@@ -43,8 +43,9 @@ namespace ProjectTree.Application.Domain.Project
 		/// <inheritdoc/>
 		protected override IEnumerable<object> GetEqualityAttributes()
 		{
-			// The group and MaxCount are left out, so two entries that differ only in those values
+			// MaxCount is left out, so two entries that differ only in that value
 			// compare equal.
+			yield return TargetConnectionGroup;
 			yield return TargetComponentId;
 			yield return Name;
 			yield return DisplayName;
