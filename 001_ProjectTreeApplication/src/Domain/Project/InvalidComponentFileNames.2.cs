@@ -26,7 +26,7 @@ public class InvalidComponentFileNames : ComponentFileNames
     {
         // Distinct keeps names that differ only in extension as one stem, e.g. "Main.st" and
         // "Main.xml" give the single stem "Main".
-        var fileNamesWithoutExtension = validFileNames.Select(item => item.FileNameWithotExtension).Distinct().ToArray();
+        var fileNamesWithoutExtension = validFileNames.Select(item => item.FileNameWithoutExtension).Distinct().ToArray();
         var componentName = fileNamesWithoutExtension.Length == 1 
             ? fileNamesWithoutExtension[0]
             : Properties.Resources.InvalidFileName;
