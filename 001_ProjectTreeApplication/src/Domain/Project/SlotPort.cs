@@ -52,14 +52,14 @@ internal sealed class SlotPort<TComponent, TComponentSnapshot> : Port<TComponent
     }
 
     /// <summary>
-    /// The answer depends only on occupancy and does not use count. The message reports the limit
+    /// The answer depends on occupancy and on whether count exceeds one. The message reports the limit
     /// of one together with the supplied display name.
     /// </summary>
     internal override Result<Unit> CanAddComponent(int count, string displayName)
     {
-        if (_connectedComponent is not null)
+        if (_connectedComponent is not null || count > 1)
         {
-            return new CanNotAddComponentException($"{string.Format(Resources.CannotAddComponentDueLimit, displayName, _maxCount.Count.Unwrap(), 1)}");
+            return new CanNotAddComponentException($"{string.Format(Resources.CannotAddComponentDueLimit, displayName, _maxCount.Count.Unwrap(), GetConnectedComponents().Count())}");
         }
 
         return Unit.Default;
