@@ -203,15 +203,6 @@ internal class MessageAdapter : MessageEndPoint
                                                                     e.ComponentUId, e.NewName,
                                                                     e.NewFileNames,
                                                                     e.SenderPluginUrn)));
-
-        RegisterEventHandler<ConnectionSettingsAppliedEvent>(e
-                                                                 => messageDispatcher.Send(
-                                                                     new ConnectionSettingsApplied(
-                                                                         new CompletionHeader(), e.Login,
-                                                                         e.Password, e.IpAddress,
-                                                                         e.Port,
-                                                                         e
-                                                                             .ConnectionSettingsComponentUId)));
     }
 
     private void RegisterConfiguratorV2Events(IMessageDispatcherWaitingForConfirmation messageDispatcher)
