@@ -1,5 +1,5 @@
 /*
- * Jobs 5 and 20, driven through CompositionRoot as the example joins it (ModuleHost, with the
+ * Adding components and the can-add queries, driven through CompositionRoot as the example joins it (ModuleHost, with the
  * stand-ins of the IDE's other modules): each kind family the shipped target offers is added under
  * its parent, announced, and comes back after save, reset and open; two slave UARTs on one port are
  * reported; the can-add / can-link queries answer from the per-kind limits; an add the plug-ins

@@ -1,5 +1,5 @@
 /*
- * Jobs 17, 18 and 19, driven through CompositionRoot as the example joins it (ModuleHost, with the
+ * Build, write to device and online mode, driven through CompositionRoot as the example joins it (ModuleHost, with the
  * stand-ins of the IDE's other modules) on a new project with a program linked to a task: a build
  * builds the project's components for its target and its folder goes away afterwards; writing to
  * the device stores the built files there, and a build with a compile error writes nothing; online

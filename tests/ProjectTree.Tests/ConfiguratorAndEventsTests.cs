@@ -1,6 +1,6 @@
 /*
- * Jobs 15 and 21 (the configurator's add-device request, connection settings applied, the plug-ins'
- * status events), driven through CompositionRoot as the example joins it (ModuleHost, with the
+ * The configurator's add-device request, connection settings applied and the plug-ins'
+ * status events, driven through CompositionRoot as the example joins it (ModuleHost, with the
  * stand-ins of the IDE's other modules): a configurator device is added under a unique name, saved
  * and opened again, and a device the configurator refuses is not added; tags are imported from a
  * configurator device into a slave device's file, and an import from a device the project doesn't

@@ -1,5 +1,5 @@
 /*
- * Job 1, load targets, driven through CompositionRoot on the broker: the target archive that ships
+ * Loading the targets, driven through CompositionRoot on the broker: the target archive that ships
  * with the module is read and announced in TargetsLoadedEvent; with no Targets folder anywhere the
  * module answers nothing and reports no error.
  */

@@ -1,5 +1,5 @@
 /*
- * Jobs 13, 14 and the task editor's link events of 21, driven through CompositionRoot as the
+ * Linking and unlinking programs and the task editor's link events, driven through CompositionRoot as the
  * example joins it (ModuleHost, with the stand-ins of the IDE's other modules): programs linked to
  * a task are announced with their orders and come back after reopening; an unlink announces the
  * program that has no task left; a plug-in's refusal fails the link and undoes the unlink in the

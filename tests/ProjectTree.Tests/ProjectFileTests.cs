@@ -1,5 +1,5 @@
 /*
- * Jobs 2, 3, 4 and 16, driven through CompositionRoot as the example joins it (ModuleHost, with the
+ * Creating, opening, saving and resetting a project, driven through CompositionRoot as the example joins it (ModuleHost, with the
  * stand-ins of the IDE's other modules): a new project is written with its components' files and
  * opens again after a reset with the same components, and a newer IDE's project is rejected;
  * saving writes the project file; after a reset there is no project to save.

@@ -1,5 +1,5 @@
 /*
- * Jobs 6, 7 and 8, driven through CompositionRoot as the example joins it (ModuleHost, with the
+ * Removing components, driven through CompositionRoot as the example joins it (ModuleHost, with the
  * stand-ins of the IDE's other modules): removed POUs, tasks and configurator devices are announced
  * and gone after a reopen, a task's programs left without a task are reported inactive; a Modbus
  * master goes after its slaves, and a slave's UARTs before it, ending a UART clash; a removal the
