@@ -3,7 +3,7 @@
  * the device component id, the id of the target component on the device, the instance name, the
  * file names and the trigger. All properties are set once in the constructor. Only the new
  * component id can be read outside the assembly. This part of the service interface declares no
- * members; IAddNewTaskComponentService.2.cs holds AddCyclicTask.
+ * members; IAddNewTaskComponentService.AddCyclicTask.cs holds AddCyclicTask.
  */
 using System.Collections.Immutable;
 using AgentModel;
