@@ -28,7 +28,7 @@ public class ComponentFileNames : ValueObject<ComponentFileNames>
     {
         return fileNames.IsDifferentNames
             ? new DifferentComponentFileNames(fileNames)
-            : new ComponentFileNames(fileNames, fileNames.FileNameWithotExtension);
+            : new ComponentFileNames(fileNames, fileNames.FileNameWithoutExtension);
     }
     
     internal static ComponentFileNames From(SingleFileName fileName)

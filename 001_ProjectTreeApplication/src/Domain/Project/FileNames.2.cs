@@ -16,7 +16,7 @@ internal class FileNames : ValueObject<FileNames>
     /// Reading the shared base name throws when the files differ in base name, and is empty for
     /// Empty.
     /// </summary>
-    public string FileNameWithotExtension => IsDifferentNames ? throw new InvalidOperationException() : _nameWithoutExtension;
+    public string FileNameWithoutExtension => IsDifferentNames ? throw new InvalidOperationException() : _nameWithoutExtension;
 
     private FileNames()
     {
@@ -35,7 +35,7 @@ internal class FileNames : ValueObject<FileNames>
             throw new InvalidOperationException();
         }
         Value = value;
-        var distinct = value.Select(static item => item.FileNameWithotExtension).Distinct().ToArray();
+        var distinct = value.Select(static item => item.FileNameWithoutExtension).Distinct().ToArray();
         IsDifferentNames = distinct.Length > 1;
         _nameWithoutExtension = IsDifferentNames ? null : distinct.First();
     }

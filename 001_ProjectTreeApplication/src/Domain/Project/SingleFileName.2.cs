@@ -13,11 +13,11 @@ namespace ProjectTree.Application.Domain.Project;
 internal sealed class SingleFileName : ValueObject<SingleFileName>
 {
     public string Value { get; }
-    public string FileNameWithotExtension { get; }
+    public string FileNameWithoutExtension { get; }
     internal SingleFileName(string value)
     {
         Value = value ?? throw new ArgumentNullException(nameof(value));
-        FileNameWithotExtension = Path.GetFileNameWithoutExtension(value);
+        FileNameWithoutExtension = Path.GetFileNameWithoutExtension(value);
     }
 
     /// <summary>
