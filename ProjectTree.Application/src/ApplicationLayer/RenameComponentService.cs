@@ -56,32 +56,42 @@ internal sealed class RenameComponentService : BaseAgent
     
     private Task Handle(Messages.RenameComponent c)
     {
-        return SendRenameCommand(c.Header, c.ComponentUId, c.NewName, c.PluginUrn);
+        return SendRenameCommand(c.Header, c.ComponentUId, c.NewName, c.PluginUrn, c.ReturnChannel);
     }
 
-    private Task SendRenameCommand(CompletionHeader header, Guid componentUId, string newName, Urn pluginUrn)
+    private Task SendRenameCommand(CompletionHeader header, Guid componentUId, string newName, Urn pluginUrn,
+        IMessageChannel<ProjectTree.Messages.CommandResults.RenameComponentResult> returnChannel)
     {
         return _messageBus.Send(new RenameComponentCommand(
-            _returnAddress.CreateHeader(_returnAddress.CreateSingleMessageChannel<RenameComponentResult>(r => Handle(r, pluginUrn, header))),
+            _returnAddress.CreateHeader(_returnAddress.CreateSingleMessageChannel<RenameComponentResult>(r => Handle(r, pluginUrn, header, returnChannel))),
             componentUId, 
             pluginUrn, 
             newName));
     }
     
     /// <summary>
-    /// A failed plugin result is dropped, so the project keeps its old name and no save is started.
+    /// A failed plugin result is reported as a failure and completes the header; the project keeps
+    /// its old name and no save is started.
     /// </summary>
-    private async Task Handle(RenameComponentResult result, Urn pluginUrn, CompletionHeader header)
+    private async Task Handle(RenameComponentResult result, Urn pluginUrn, CompletionHeader header,
+        IMessageChannel<ProjectTree.Messages.CommandResults.RenameComponentResult> returnChannel)
     {
-        if (result.IsFailure) return;
+        if (result.IsFailure)
+        {
+            await returnChannel.Send(ProjectTree.Messages.CommandResults.RenameComponentResult.AsFailure());
+            header.Complete();
+            return;
+        }
         // The ComponentRenamed handler is registered with the update, so the notification, the
         // editor reopen and the save run only if the domain raises that event.
         await _projectRepository.Send(new UpdateProject(project => UpdateProject(project, result.ComponentUId, ComponentFileNames.From(result.FileNames), pluginUrn, 
-                result.Name, header), 
-            _domainHandlers.RegisterHandler<ComponentRenamed>(_ => HandleComponentRenamed(result.ComponentUId, result.Name, pluginUrn, result.HasUnsavedChanges))));
+                result.Name, header, returnChannel), 
+            _domainHandlers.RegisterHandler<ComponentRenamed>(_ => HandleComponentRenamed(result.ComponentUId, result.Name, pluginUrn, result.HasUnsavedChanges,
+                header, returnChannel))));
     }
 
-    private Task UpdateProject(Option<Domain.Project.Project> project, Guid componentUId, ComponentFileNames fileNames, Urn pluginUrn, string newName, CompletionHeader header)
+    private Task UpdateProject(Option<Domain.Project.Project> project, Guid componentUId, ComponentFileNames fileNames, Urn pluginUrn, string newName, CompletionHeader header,
+        IMessageChannel<ProjectTree.Messages.CommandResults.RenameComponentResult> returnChannel)
     {
         return project.Match(async p =>
         {
@@ -97,14 +107,14 @@ internal sealed class RenameComponentService : BaseAgent
                 // The message of the clash exception is used as the next name to try. Each retry
                 // is a new plugin round trip with the same header and plugin, and retries go on
                 // while the project still reports a clash.
-                await SendRenameCommand(header, componentUId, e.Message, pluginUrn);
+                await SendRenameCommand(header, componentUId, e.Message, pluginUrn, returnChannel);
                 return;
             }
         }, () => throw new InvalidOperationException());
     }
 
     private async Task HandleComponentRenamed(Guid componentUId, string newName, Urn pluginUrn,
-        bool hasUnsavedChanges)
+        bool hasUnsavedChanges, CompletionHeader header, IMessageChannel<ProjectTree.Messages.CommandResults.RenameComponentResult> returnChannel)
     {
         await _messageBus.Send(new ComponentNameChangedEvent(newName, componentUId, pluginUrn));
         // The editor tab is reopened only when the plugin reports unsaved changes.
@@ -112,9 +122,14 @@ internal sealed class RenameComponentService : BaseAgent
         {
             await _messageBus.Send(new OpenComponentEditorTabCommand(pluginUrn, componentUId));
         }
-        // The project is saved after every successful rename, and ProjectSavedEvent is raised only
-        // once the serializer calls back.
+        // The project is saved after every successful rename. ProjectSavedEvent is raised, and the
+        // success reported and the header completed, only once the serializer calls back.
         await _projectRepository.Send(new SerializeProject(snapshot =>
-            _projectSerializer.Send(new Serialize(snapshot, () => _messageBus.Send(new ProjectSavedEvent())))));
+            _projectSerializer.Send(new Serialize(snapshot, async () =>
+            {
+                await _messageBus.Send(new ProjectSavedEvent());
+                await returnChannel.Send(ProjectTree.Messages.CommandResults.RenameComponentResult.AsSuccess());
+                header.Complete();
+            }))));
     }
 }
