@@ -1,9 +1,9 @@
 /*
- * Adding components and the can-add queries, driven through CompositionRoot as the example joins it (ModuleHost, with the
- * stand-ins of the IDE's other modules): each kind family the shipped target offers is added under
- * its parent, announced, and comes back after save, reset and open; two slave UARTs on one port are
- * reported; the can-add / can-link queries answer from the per-kind limits; an add the plug-ins
- * refuse fails and leaves the project as it was.
+ * Adding components and the can-add queries, driven through CompositionRoot as the example joins it
+ * (ModuleHost, with the stand-ins of the IDE's other modules): each kind family the shipped target
+ * offers is added under its parent, announced, and comes back after save, reset and open; two slave
+ * UARTs on one port are reported; the can-add / can-link queries answer from the per-kind limits;
+ * an add the plug-ins refuse fails and leaves the project as it was.
  */
 using MessageBus;
 using Modules;

@@ -1,10 +1,11 @@
 /*
- * Build, write to device and online mode, driven through CompositionRoot as the example joins it (ModuleHost, with the
- * stand-ins of the IDE's other modules) on a new project with a program linked to a task: a build
- * builds the project's components for its target and its folder goes away afterwards; writing to
- * the device stores the built files there, and a build with a compile error writes nothing; online
- * mode goes online with the revision written to the device and shows why not otherwise. What the
- * builder, the online-mode module and the shell are sent is read from the stand-ins' log.
+ * Build, write to device and online mode, driven through CompositionRoot as the example joins it
+ * (ModuleHost, with the stand-ins of the IDE's other modules) on a new project with a program
+ * linked to a task: a build builds the project's components for its target and its folder goes away
+ * afterwards; writing to the device stores the built files there, and a build with a compile error
+ * writes nothing; online mode goes online with the revision written to the device and shows why not
+ * otherwise. What the builder, the online-mode module and the shell are sent is read from the
+ * stand-ins' log.
  */
 using System.Text.RegularExpressions;
 using ProjectTree.Application.Properties;

@@ -1,12 +1,13 @@
 /*
- * Linking and unlinking programs and the task editor's link events, driven through CompositionRoot as the
- * example joins it (ModuleHost, with the stand-ins of the IDE's other modules): programs linked to
- * a task are announced with their orders and come back after reopening; an unlink announces the
- * program that has no task left; a plug-in's refusal fails the link and undoes the unlink in the
- * project; the editor's linked / unlinked / reordered / valid / invalid events change the project's
- * links or reach the shell; links past the task's limit, an empty program name and a program the
- * project doesn't hold are harmless. The project's links are read through CanLinkProgramsToTaskQuery
- * (its refusal tells how many a task holds) and through unlinking, which fails for a link it lacks.
+ * Linking and unlinking programs and the task editor's link events, driven through CompositionRoot
+ * as the example joins it (ModuleHost, with the stand-ins of the IDE's other modules): programs
+ * linked to a task are announced with their orders and come back after reopening; an unlink
+ * announces the program that has no task left; a plug-in's refusal fails the link and undoes the
+ * unlink in the project; the editor's linked / unlinked / reordered / valid / invalid events change
+ * the project's links or reach the shell; links past the task's limit, an empty program name and a
+ * program the project doesn't hold are harmless. The project's links are read through
+ * CanLinkProgramsToTaskQuery (its refusal tells how many a task holds) and through unlinking, which
+ * fails for a link it lacks.
  */
 using System.Text.RegularExpressions;
 using MessageBus;

@@ -1,8 +1,9 @@
 /*
- * Creating, opening, saving and resetting a project, driven through CompositionRoot as the example joins it (ModuleHost, with the
- * stand-ins of the IDE's other modules): a new project is written with its components' files and
- * opens again after a reset with the same components, and a newer IDE's project is rejected;
- * saving writes the project file; after a reset there is no project to save.
+ * Creating, opening, saving and resetting a project, driven through CompositionRoot as the example
+ * joins it (ModuleHost, with the stand-ins of the IDE's other modules): a new project is written
+ * with its components' files and opens again after a reset with the same components, and a newer
+ * IDE's project is rejected; saving writes the project file; after a reset there is no project to
+ * save.
  */
 using System.Xml.Linq;
 using ProjectTree.Messages;

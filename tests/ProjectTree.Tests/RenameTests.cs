@@ -1,11 +1,11 @@
 /*
  * Component names (rename, sync component name, change file name by component name, roll back
  * component changes), driven through CompositionRoot as the example joins it (ModuleHost, with the
- * stand-ins of the IDE's other modules): a program renamed through its plug-in and a configurator device
- * renamed through the extensions bridge keep their new names and files after a reopen; a rename
- * to a name another component has fails and leaves the project as it was; a synced name reaches
- * the project while the file keeps its name; the file is named after the component; a roll back
- * brings the plug-in's saved name into the project.
+ * stand-ins of the IDE's other modules): a program renamed through its plug-in and a configurator
+ * device renamed through the extensions bridge keep their new names and files after a reopen; a
+ * rename to a name another component has fails and leaves the project as it was; a synced name
+ * reaches the project while the file keeps its name; the file is named after the component; a roll
+ * back brings the plug-in's saved name into the project.
  */
 using MessageBus;
 using ProjectTree.Messages;

@@ -52,8 +52,8 @@ internal sealed class SlotPort<TComponent, TComponentSnapshot> : Port<TComponent
     }
 
     /// <summary>
-    /// The answer depends on occupancy and on whether count exceeds one. The message reports the limit
-    /// of one together with the supplied display name.
+    /// The answer depends on occupancy and on whether count exceeds one. The message reports the
+    /// limit of one, the supplied display name and how many are connected.
     /// </summary>
     internal override Result<Unit> CanAddComponent(int count, string displayName)
     {
